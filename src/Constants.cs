@@ -8,6 +8,14 @@ namespace EMMA
 {
     class Constants
     {
+        /// <summary>
+        /// Keys of Configuration.Fonts.
+        /// </summary>
+        public static class Fonts
+        {
+            public const string Message = "message";
+        }
+
         private static Constants instance;
         private Dictionary<string, Dictionary<string, string>> constants;
 

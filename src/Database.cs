@@ -16,6 +16,14 @@ namespace EMMA
     /// </summary>
     class Database
     {
+        /// <summary>
+        /// Nour's status in the conversation; NOT_SET until the story or a save sets it.
+        /// </summary>
+        public enum NOUR_STATE
+        {
+            NOT_SET, ONLINE, BUSY, AWAY
+        }
+
         private string folderDBPath;
         private const string configurationDBName = "cn", saveDBName = "sv", messageDBName = "m", choiceDBName = "c",
             selfieDBName = "s", pathDBName = "p";
@@ -225,13 +233,13 @@ namespace EMMA
             {
                 id = 0,
                 ctnt = save.InkSave,
-                nError = save.NourState,
-                Time = save.Time.Ticks,
-                pausedAt = save.PausedAt,
-                timeElapsed = save.TimeElapsed,
-                lastChoicePath = save.LastChoicePath,
-                PostChoiceMessageNumber = save.PostChoiceMessageNumber,
-                lastMessageID = save.LastMessageID
+                nstt = (int)save.NourState,
+                d = save.Time.Ticks,
+                pa = save.PausedAt,
+                te = save.TimeElapsed,
+                lstc = save.LastChoicePath,
+                nm = save.PostChoiceMessageNumber,
+                lmid = save.LastMessageID
             });
 
             if (a[Configuration.CurrentLanguage] == null)

@@ -26,6 +26,7 @@ namespace EMMA
         public virtual int Left { get { return Bounds.Left; } }
         public virtual float Alpha { get { return alpha; } set { alpha = value; } }
         public Point Location { get { return location; } }
+        public bool IsInitialized { get { return initialized; } }
 
         public GameElement(Game game) : base(game)
         {

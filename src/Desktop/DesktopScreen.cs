@@ -12,7 +12,7 @@ namespace EMMA.Desktop
 
         void Update(GameTime gameTime);
 
-        void Initialize(ScreenManager manager);
+        void Initialize(EMMA.ScreenManager manager);
 
         void UnloadContent();
     }

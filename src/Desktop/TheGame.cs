@@ -54,7 +54,10 @@ namespace EMMA.Desktop
 
         public TheGame()
         {
-            graphics.IsFullScreen = true;
+            // A borderless window as large as the display (sized in Initialize) covers the
+            // desktop like full screen, also where no window manager can make a window full screen.
+            graphics.IsFullScreen = false;
+            Window.IsBorderless = true;
             IsMouseVisible = true;
 
 			if (System.Environment.GetCommandLineArgs ().Contains ("--force-osx"))
@@ -223,7 +226,7 @@ namespace EMMA.Desktop
 
         private void setStuffToDefault()
         {
-            var db = Desktop.Database.GetDB();
+            var db = Database.GetDB();
             // Set current time
             db.SetConfiguration("current-time", (4).ToString());
             // Restores the last downloaded selfie as the backdrop, or clears it when there is

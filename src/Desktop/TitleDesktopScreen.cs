@@ -14,7 +14,7 @@ namespace EMMA.Desktop
         Rectangle[] maskDestinations;
         float alpha;
 
-        public override void Initialize(ScreenManager screenManager)
+        public override void Initialize(EMMA.ScreenManager screenManager)
         {
             base.Initialize(screenManager);
 
