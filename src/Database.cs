@@ -38,7 +38,7 @@ namespace EMMA
             folderDBPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             // This assignment replaces the Personal folder path from the line above, so only the
             // ApplicationData location is used.
-            folderDBPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BmmL");
+            folderDBPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "BmmL");
             if (!Directory.Exists(folderDBPath))
                 Directory.CreateDirectory(folderDBPath);
 

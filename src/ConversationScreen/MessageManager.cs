@@ -22,6 +22,7 @@ namespace EMMA.ConversationScreen
         public string ID { get; private set; }
         public bool IsLoaded { get; set; }
         public int NextY { get { return bounds.Height; } }
+        public bool IsEmpty { get { return children.Count <= (separator == null ? 0 : 1); } }
         public Rectangle SeparatorBounds { get { return separator?.Bounds ?? Rectangle.Empty; } }
 
         public DayOfMessages(Game game, string id, int width, bool withDate) : base(game, new Rectangle(0, 0, width, MessageMargin.Y))
@@ -178,6 +179,11 @@ namespace EMMA.ConversationScreen
 
         public DayOfMessages AddDay(string dayID)
         {
+            // A day that was opened but got no message (the database always indexes one) makes
+            // way for the next.
+            DayOfMessages empty = days.LastOrDefault();
+            if (empty != null && empty.IsLoaded && empty.IsEmpty)
+                children.Remove(empty);
             DayOfMessages day = new DayOfMessages(Game, dayID, viewport.Width, screen != null);
             Add(day);
             return day;

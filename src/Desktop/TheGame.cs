@@ -168,7 +168,10 @@ namespace EMMA.Desktop
             effect = Utils.SetEffectParameter(effect, "BottomLimits", new Vector2(0, 1080));
 
             innerSpriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, null, null, null, effect);
-            innerSpriteBatch.Draw(Configuration.PlainColor, backgroundGradient.Bounds, Color.White);
+            // Without the shader (it only builds on Windows) there is no gradient: the target
+            // stays clear rather than becoming an opaque sheet over the backdrop.
+            if (effect != null)
+                innerSpriteBatch.Draw(Configuration.PlainColor, backgroundGradient.Bounds, Color.White);
             innerSpriteBatch.End();
             // Resets to the back buffer before other drawing.
             GraphicsDevice.SetRenderTargets();

@@ -268,6 +268,9 @@ namespace EMMA.IntroScreen
             }
             if (container != null)
                 container.Dispose();
+            // The title comes after every step, so a press now hands over instead of skipping.
+            if (this.idx < steps.Length)
+                this.idx = (Int16)steps.Length;
 
             container = new GameElementContainer(Manager.Game, Manager.Viewport);
             container.Initialize();
