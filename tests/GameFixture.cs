@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input.Touch;
+using Xunit;
+
+namespace EMMA.Tests
+{
+    /// <summary>
+    /// One desktop game for the whole run (it needs a display, e.g. Xvfb), on a thread of its
+    /// own because its graphics context belongs to the thread that made it. Tests hand it work
+    /// with Run and move its clock with Step.
+    /// </summary>
+    public sealed class GameFixture : IDisposable
+    {
+        private static readonly MethodInfo update = typeof(Game).GetMethod("Update", BindingFlags.NonPublic | BindingFlags.Instance);
+        // Work that other threads leave for the game's thread, such as loading a texture.
+        private static readonly MethodInfo uiThreadWork = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading")
+            .GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Static);
+        private readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
+        private TimeSpan total;
+
+        internal Desktop.TheGame Game { get; private set; }
+        internal Database Db { get { return Database.GetDB(); } }
+        internal Screen FirstScreen { get; private set; }
+        internal object FirstDesktopScreen { get; private set; }
+
+        public GameFixture()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("emma-tests").FullName);
+            new Thread(() => { foreach (Action action in work.GetConsumingEnumerable()) action(); }) { IsBackground = true }.Start();
+            Run(() =>
+            {
+                Game = new Desktop.TheGame();
+                Game.RunOneFrame();
+                FirstScreen = Top;
+                FirstDesktopScreen = Field<object>(Game, "desktopScreen");
+            });
+        }
+
+        public void Run(Action action)
+        {
+            Exception error = null;
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                work.Add(() =>
+                {
+                    try { action(); }
+                    catch (Exception e) { error = e; }
+                    finally { done.Set(); }
+                });
+                done.Wait();
+            }
+            if (error != null)
+                ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        /// <summary>
+        /// One update of the whole game, ms milliseconds after the last one.
+        /// </summary>
+        internal void Step(double ms = 100)
+        {
+            total += TimeSpan.FromMilliseconds(ms);
+            update.Invoke(Game, new object[] { new GameTime(total, TimeSpan.FromMilliseconds(ms)) });
+            uiThreadWork.Invoke(null, null);
+        }
+
+        internal void StepUntil(Func<bool> condition, double ms = 250, int max = 4000)
+        {
+            for (int i = 0; i < max && !condition(); i++)
+                Step(ms);
+            Assert.True(condition(), "the game never reached the expected state");
+        }
+
+        /// <summary>
+        /// A new player: no save, default settings, no screen.
+        /// </summary>
+        internal void Fresh()
+        {
+            Game.ScreenManager.RemoveAllScreens();
+            Game.ConversationScreen = null;
+            Game.EndLongPause();
+            Db.Reset();
+            Configuration.CurrentLanguage = "fr";
+            Configuration.Speed = Configuration.SpeedType.Normal;
+            Configuration.Sound = Configuration.Music = true;
+            Game.MusicManager.Change(MusicManager.Stop);
+        }
+
+        internal ConversationScreen.ConversationScreen NewConversation()
+        {
+            ConversationScreen.ConversationScreen screen = Game.CreateConversationScreen();
+            Game.ScreenManager.AddScreen(screen, true, false);
+            screen.Start();
+            return screen;
+        }
+
+        internal Screen Top { get { return Screens.LastOrDefault(); } }
+
+        internal List<Screen> Screens { get { return Field<List<Screen>>(Game.ScreenManager, "screens"); } }
+
+        /// <summary>
+        /// Taps the top screen at a point of the phone, as the mouse would.
+        /// </summary>
+        internal void Tap(Point point)
+        {
+            FakeTouch touch = new FakeTouch(Game, point);
+            Top.HandleInputs(new GameTime(), touch);
+        }
+
+        internal void Tap(Rectangle bounds)
+        {
+            Tap(bounds.Center);
+        }
+
+        internal static T Field<T>(object owner, string name)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+                if (field != null)
+                    return (T)field.GetValue(owner);
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        internal static object Call(object owner, string name, params object[] arguments)
+        {
+            MethodInfo method = owner.GetType().GetMethods(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance)
+                .First(m => m.Name == name && m.GetParameters().Length == arguments.Length);
+            return method.Invoke(owner, arguments);
+        }
+
+        public void Dispose()
+        {
+            work.CompleteAdding();
+        }
+    }
+
+    /// <summary>
+    /// The mouse of the desktop build, with one tap at a given point of the phone.
+    /// </summary>
+    class FakeTouch : Desktop.TouchManagerWithMouse
+    {
+        private Point tap;
+
+        public FakeTouch(Game game, Point tap) : base(game)
+        {
+            this.tap = tap;
+        }
+
+        public override bool IsTapped(Rectangle bounds, Rectangle? verification = null, bool mustConsume = true)
+        {
+            return bounds.Contains(tap) && (verification == null || verification.Value.Contains(tap));
+        }
+
+        public void Drag(Vector2 delta)
+        {
+            gestures.Add(new GestureSample(GestureType.FreeDrag, TimeSpan.Zero, tap.ToVector2(), Vector2.Zero, delta, Vector2.Zero));
+        }
+    }
+
+    [CollectionDefinition("game", DisableParallelization = true)]
+    public class GameCollection : ICollectionFixture<GameFixture>
+    {
+    }
+}
