@@ -101,6 +101,42 @@ namespace EMMA.Tests
             return screen;
         }
 
+        /// <summary>
+        /// Plays the chat as a player would until done: at each choice it taps the choice at
+        /// index choice (or the last one) and then send, and it sends Majd's own lines.
+        /// </summary>
+        internal void Play(ConversationScreen.ConversationScreen conversation, Func<bool> done, int choice = 1)
+        {
+            ConversationScreen.Footer footer = Field<ConversationScreen.Footer>(conversation, "footer");
+            ConversationScreen.TextMessageToSend sender = Field<ConversationScreen.TextMessageToSend>(conversation, "sender");
+            for (int i = 0; i < 6000 && !done(); i++)
+            {
+                ConversationScreen.FooterChoices panel = Field<ConversationScreen.FooterChoices>(footer, "active");
+                if (Top == conversation && conversation.Story.State == StoryState.Waiting && panel.IsFullyOpen)
+                {
+                    List<GameElement> choices = Field<List<GameElement>>(panel, "children");
+                    Tap(choices[Math.Min(choice, choices.Count - 1)].Bounds);
+                    Tap(SendButton(conversation));
+                }
+                else if (Top == conversation && sender.HasText)
+                {
+                    Tap(SendButton(conversation));
+                }
+                Step(250);
+            }
+            Assert.True(done(), "the story never reached the expected point");
+        }
+
+        internal static Rectangle SendButton(ConversationScreen.ConversationScreen conversation)
+        {
+            return Field<PictureGameElement>(Field<ConversationScreen.TextMessageToSend>(conversation, "sender"), "sendButton").Bounds;
+        }
+
+        internal List<string> Stored(string day)
+        {
+            return Db.GetMessagesForDay(day).Select(message => message["Content"]).ToList();
+        }
+
         internal Screen Top { get { return Screens.LastOrDefault(); } }
 
         internal List<Screen> Screens { get { return Field<List<Screen>>(Game.ScreenManager, "screens"); } }
@@ -111,7 +147,17 @@ namespace EMMA.Tests
         internal void Tap(Point point)
         {
             FakeTouch touch = new FakeTouch(Game, point);
-            Top.HandleInputs(new GameTime(), touch);
+            PropertyInfo current = typeof(ScreenManager).GetProperty("TouchManager");
+            TouchManager mouse = Game.ScreenManager.TouchManager;
+            current.SetValue(Game.ScreenManager, touch);
+            try
+            {
+                Top.HandleInputs(new GameTime(), touch);
+            }
+            finally
+            {
+                current.SetValue(Game.ScreenManager, mouse);
+            }
         }
 
         internal void Tap(Rectangle bounds)

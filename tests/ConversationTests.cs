@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using EMMA.ConversationScreen;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace EMMA.Tests
+{
+    [Collection("game")]
+    public class ConversationTests
+    {
+        private readonly GameFixture game;
+
+        public ConversationTests(GameFixture game)
+        {
+            this.game = game;
+        }
+
+        [Fact]
+        public void TheStoryPlaysAsAChatAndATappedChoiceIsSentAsMajdsReply()
+        {
+            game.Run(() =>
+            {
+                game.Fresh();
+                ConversationScreen.ConversationScreen chat = game.NewConversation();
+                Footer footer = GameFixture.Field<Footer>(chat, "footer");
+                TextMessageToSend sender = GameFixture.Field<TextMessageToSend>(chat, "sender");
+                game.StepUntil(() => GameFixture.Field<FooterChoices>(footer, "active").IsFullyOpen);
+
+                List<IDictionary<string, string>> day = game.Db.GetMessagesForDay("0305").ToList();
+                Assert.Equal("Majd, tu es réveillé ?", day[0]["Content"]);
+                Assert.Equal("07:45", day[0]["Time"]);
+                Assert.Equal("[picture alep]", day[2]["Content"]);
+                Assert.Equal(StoryState.Waiting, chat.Story.State);
+
+                List<GameElement> choices = GameFixture.Field<List<GameElement>>(GameFixture.Field<FooterChoices>(footer, "active"), "children");
+                game.Tap(choices[1].Bounds);
+                Assert.Equal("Fais attention à toi, Nour.", GameFixture.Field<string>(sender, "text"));
+                Assert.Equal(1, footer.LastClickedChoiceID);
+                game.Tap(GameFixture.SendButton(chat));
+                game.Step();
+
+                Assert.Equal("Majd = Fais attention à toi, Nour.", game.Stored("0305").Last());
+                Assert.Equal(1, game.Db.AllChoices()["1"].Item2);
+                Assert.False(sender.HasText);
+                game.StepUntil(() => !footer.IsOpen);
+                game.StepUntil(() => game.Stored("0305").Count == day.Count + 2);
+                Assert.Equal("Promis. Je t'écris dès que je peux.", game.Stored("0305").Last());
+            });
+        }
+
+        [Fact]
+        public void MajdsOwnLineWaitsInTheSenderUntilThePlayerSendsIt()
+        {
+            game.Run(() =>
+            {
+                game.Fresh();
+                ConversationScreen.ConversationScreen chat = game.NewConversation();
+                TextMessageToSend sender = GameFixture.Field<TextMessageToSend>(chat, "sender");
+                game.Play(chat, () => sender.HasText && game.Stored("0305").Contains("Me voilà à Izmir !"));
+                Assert.Equal("Enfin ! Comment s'est passée la route ?", GameFixture.Field<string>(sender, "text"));
+
+                int stored = game.Stored("0305").Count;
+                for (int i = 0; i < 40; i++)
+                    game.Step(250);
+                Assert.Equal(stored, game.Stored("0305").Count);
+
+                game.Tap(GameFixture.SendButton(chat));
+                Assert.Equal("Majd = Enfin ! Comment s'est passée la route ?", game.Stored("0305").Last());
+                Assert.False(sender.HasText);
+                game.StepUntil(() => game.Stored("0305").Count > stored + 1);
+            });
+        }
+
+        [Fact]
+        public void AQuitSavesTheStoryAndANewStartGoesOnWithNoLineRepeatedOrLost()
+        {
+            game.Run(() =>
+            {
+                game.Fresh();
+                ConversationScreen.ConversationScreen chat = game.NewConversation();
+                // Quit while the next line is already taken from the story but not shown yet.
+                game.StepUntil(() => game.Stored("0305").Count == 2 && GameFixture.Field<string>(chat.Story, "nextMessage") != null);
+                game.Game.ScreenManager.ToBackground();
+                game.Game.ScreenManager.RemoveAllScreens();
+
+                ConversationScreen.ConversationScreen resumed = game.NewConversation();
+                game.StepUntil(() => game.Stored("0305").Count == 4);
+                Assert.Equal(new[] { "Majd, tu es réveillé ?", "Le bus part dans une heure. Je quitte Alep aujourd'hui.", "[picture alep]", "Ma dernière photo de la ville." },
+                    game.Stored("0305"));
+                Assert.Equal(Database.NOUR_STATE.ONLINE, resumed.Story.NourState);
+            });
+        }
+
+        [Fact]
+        public void StatusLinesChangeNourStatusAndSeparateTheChat()
+        {
+            game.Run(() =>
+            {
+                game.Fresh();
+                ConversationScreen.ConversationScreen chat = game.NewConversation();
+                game.Play(chat, () => game.Stored("0305").Contains("[status busy]"));
+                Assert.Equal(Database.NOUR_STATE.BUSY, chat.Story.NourState);
+                game.Step();
+                Header header = GameFixture.Field<Header>(chat, "header");
+                Assert.Equal("Occupée", GameFixture.Field<string>(header, "status"));
+                Assert.Equal("Nour - Occupée", MessageManager.StatusText("busy"));
+            });
+        }
+
+        [Fact]
+        public void ReachingAKnotUnlocksItsAchievementOnce()
+        {
+            game.Run(() =>
+            {
+                StringWriter output = new StringWriter();
+                TextWriter console = Console.Out;
+                Console.SetOut(output);
+                try
+                {
+                    game.Fresh();
+                    ConversationScreen.ConversationScreen chat = game.NewConversation();
+                    game.Play(chat, () => game.Stored("0307").Count > 2);
+                }
+                finally
+                {
+                    Console.SetOut(console);
+                }
+                // athenes_201 is achievement 4; meeting Yara is achievement 2.
+                Assert.Single(Regex.Matches(output.ToString(), "unlocked: NEW_ACHIEVEMENT_1_5\\b"));
+                Assert.Contains("unlocked: NEW_ACHIEVEMENT_1_3", output.ToString());
+                Assert.DoesNotContain("unlocked: NEW_ACHIEVEMENT_1_2\n", output.ToString());
+            });
+        }
+
+        [Fact]
+        public void TheDelayBeforeALineFollowsItsLengthAndTheReadingSpeed()
+        {
+            game.Run(() =>
+            {
+                game.Fresh();
+                EMMA.StoryManager story = new EMMA.StoryManager(game.Game);
+                Func<string, double> delay = line =>
+                {
+                    typeof(EMMA.StoryManager).GetField("nextMessage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(story, line);
+                    return (double)GameFixture.Call(story, "computeTimeBeforeNextMessage", line);
+                };
+                Assert.Equal(75 * 36, delay("Oui."));
+                Assert.Equal(75 * 36, delay("Majd = Oui."));
+                Assert.Equal(150 * 36 + 50 * 18, delay(new string('a', 200)));
+                Configuration.Speed = Configuration.SpeedType.Slow;
+                Assert.Equal(150 * 72 + 50 * 36, delay(new string('a', 200)));
+                Assert.Equal(2000, delay("[fake 2000]"));
+            });
+        }
+
+        [Fact]
+        public void WaitsOnlyDelayAtNormalTimeAndAlwaysMoveTheStoryClock()
+        {
+            game.Run(() =>
+            {
+                game.Fresh();
+                ConversationScreen.ConversationScreen chat = game.NewConversation();
+                Match wait = Utils.WaitCmdCheck.Match("[wait 1.5m]");
+                DateTime before = GameFixture.Field<DateTime>(chat.Story, "clock");
+                Configuration.SpeedType time = Configuration.Time;
+                try
+                {
+                    Configuration.Time = Configuration.SpeedType.Quick;
+                    double pending = GameFixture.Field<double>(chat.Story, "timeBeforeNextMessage");
+                    Assert.Equal(90000.0, GameFixture.Call(chat.Story, "onWaitCmd", 1.5, wait));
+                    Assert.Equal(pending, GameFixture.Field<double>(chat.Story, "timeBeforeNextMessage"));
+                    Configuration.Time = Configuration.SpeedType.Normal;
+                    GameFixture.Call(chat.Story, "onWaitCmd", 3.0, Utils.WaitCmdCheck.Match("[wait 3]"));
+                    Assert.Equal(pending + 3, GameFixture.Field<double>(chat.Story, "timeBeforeNextMessage"));
+                }
+                finally
+                {
+                    Configuration.Time = time;
+                }
+                Assert.Equal(before.AddMinutes(1.5).AddMilliseconds(3), GameFixture.Field<DateTime>(chat.Story, "clock"));
+            });
+        }
+
+        [Fact]
+        public void CommandLinesAreToldApartFromMessages()
+        {
+            Assert.Equal("3", Utils.WaitCmdCheck.Match("[wait 3s]").Groups[2].Value);
+            Assert.Equal("h", Utils.WaitCmdCheck.Match("[wait 2h]").Groups[3].Value);
+            Assert.Equal(Utils.MusicEvolveCmd, Utils.MusicCmdCheck.Match("[music evolve]").Groups[2].Value);
+            Assert.Equal("2000", Utils.FakeCmdCheck.Match("[fake 2000]").Groups[2].Value);
+            Match tc = Utils.TcCmdCheck.Match("[tc 0305 14:20]");
+            Assert.Equal(new[] { "03", "05", "14", "20" }, tc.Groups.Cast<Group>().Skip(2).Select(g => g.Value));
+            Assert.False(Utils.WaitCmdCheck.IsMatch("Je t'attends [wait 3s]"));
+            Assert.True(Utils.EmptyMessageCheck.IsMatch("  "));
+            Assert.Equal(Message.Direction.Sent, Utils.WhatDirIsThis("Majd = [picture majd - mer]"));
+            Assert.Equal(Message.Direction.Received, Utils.WhatDirIsThis("Majd, tu es là ?"));
+            Assert.Equal("[picture majd - mer]", MessageManager.CleanMessageContent(" Majd =  [picture majd - mer] "));
+            Assert.Equal("C'est... \"ça\" - oui", TextMessage.SanitizeText(" C\u2019est\u2026 \u201Cça\u201D \u2013 oui "));
+            Assert.Equal(3, Emoji.EmojiCode(":3:"));
+        }
+
+        [Fact]
+        public void ASaveIsReadBackAsItWasWritten()
+        {
+            game.Run(() =>
+            {
+                game.Fresh();
+                Save save = new Save
+                {
+                    InkSave = "{\"location\":3}",
+                    NourState = NourState.Away,
+                    Time = new DateTime(2016, 3, 7, 9, 30, 0),
+                    PausedAt = 11,
+                    TimeElapsed = 12,
+                    LastChoicePath = "2",
+                    PostChoiceMessageNumber = 4,
+                    LastMessageID = 20
+                };
+                game.Db.Save(save);
+                game.Db.Save(save, true);
+                Assert.Equal(save, game.Db.GetCurrentSave());
+                Assert.Equal(save, game.Db.GetFirstSaveAtLocation(3));
+                Assert.Null(game.Db.GetFirstSaveAtLocation(4));
+            });
+        }
+    }
+}
