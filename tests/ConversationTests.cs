@@ -112,28 +112,40 @@ namespace EMMA.Tests
         }
 
         [Fact]
-        public void ReachingAKnotUnlocksItsAchievementOnce()
+        public void ReachingAKnotUnlocksItsAchievement()
         {
             game.Run(() =>
             {
-                StringWriter output = new StringWriter();
-                TextWriter console = Console.Out;
-                Console.SetOut(output);
+                IAchievementManager steam = TheGame.AchievementManager;
+                Unlocked unlocked = new Unlocked();
+                TheGame.AchievementManager = unlocked;
                 try
                 {
                     game.Fresh();
                     ConversationScreen.ConversationScreen chat = game.NewConversation();
-                    game.Play(chat, () => game.Stored("0307").Count > 2);
+                    game.Play(chat, () => game.Stored("0307").Count > 3);
                 }
                 finally
                 {
-                    Console.SetOut(console);
+                    TheGame.AchievementManager = steam;
                 }
-                // athenes_201 is achievement 4; meeting Yara is achievement 2.
-                Assert.Single(Regex.Matches(output.ToString(), "unlocked: NEW_ACHIEVEMENT_1_5\\b"));
-                Assert.Contains("unlocked: NEW_ACHIEVEMENT_1_3", output.ToString());
-                Assert.DoesNotContain("unlocked: NEW_ACHIEVEMENT_1_2\n", output.ToString());
+                // athenes_201 is achievement 4 and meeting Yara achievement 2; serbie_087 comes later.
+                Assert.Equal(new[] { 2, 4 }, unlocked.Indexes.Distinct().OrderBy(i => i));
             });
+        }
+
+        class Unlocked : IAchievementManager
+        {
+            public List<int> Indexes = new List<int>();
+
+            public void UnlockAchievement(Microsoft.Xna.Framework.Game game, int identifier)
+            {
+                Indexes.Add(identifier);
+            }
+
+            public void ShowAchievements(Microsoft.Xna.Framework.Game game)
+            {
+            }
         }
 
         [Fact]

@@ -194,21 +194,26 @@ namespace EMMA.Tests
     /// </summary>
     class FakeTouch : Desktop.TouchManagerWithMouse
     {
-        private Point tap;
+        private Point? tap;
 
-        public FakeTouch(Game game, Point tap) : base(game)
+        public FakeTouch(Game game, Point? tap) : base(game)
         {
             this.tap = tap;
         }
 
         public override bool IsTapped(Rectangle bounds, Rectangle? verification = null, bool mustConsume = true)
         {
-            return bounds.Contains(tap) && (verification == null || verification.Value.Contains(tap));
+            return tap != null && bounds.Contains(tap.Value) && (verification == null || verification.Value.Contains(tap.Value));
         }
 
-        public void Drag(Vector2 delta)
+        /// <summary>
+        /// A drag of the mouse at a point, with no tap.
+        /// </summary>
+        public static FakeTouch Drag(Game game, Point at, Vector2 delta)
         {
-            gestures.Add(new GestureSample(GestureType.FreeDrag, TimeSpan.Zero, tap.ToVector2(), Vector2.Zero, delta, Vector2.Zero));
+            FakeTouch touch = new FakeTouch(game, null);
+            touch.gestures.Add(new GestureSample(GestureType.FreeDrag, TimeSpan.Zero, at.ToVector2(), Vector2.Zero, delta, Vector2.Zero));
+            return touch;
         }
     }
 

@@ -30,7 +30,7 @@ namespace EMMA.CameraScreen
 			this.button = new PictureGameElement (Game,
 				string.Format ("pictos/{0}", (composition.IsSaved ? "photo_sendPict" : "photo_takePict")),
 				new Point ((Game as TheGame).Viewport.Width / 2, (Game as TheGame).Viewport.Height - Configuration.ToRatio (155)),
-				Configuration.ToRatio (new Point (164, -1)),
+				new Point (Configuration.ToRatio (164), -1),
 				new Vector2 (0.5f, 1f));
 			this.Add (button);
 		}
