@@ -206,8 +206,8 @@ namespace EMMA.Tests
             Assert.Equal("2000", Utils.FakeCmdCheck.Match("[fake 2000]").Groups[2].Value);
             Match tc = Utils.TcCmdCheck.Match("[tc 0305 14:20]");
             Assert.Equal(new[] { "03", "05", "14", "20" }, tc.Groups.Cast<Group>().Skip(2).Select(g => g.Value));
-            Assert.False(Utils.WaitCmdCheck.IsMatch("Je t'attends [wait 3s]"));
-            Assert.True(Utils.EmptyMessageCheck.IsMatch("  "));
+            Assert.DoesNotMatch(Utils.WaitCmdCheck, "Je t'attends [wait 3s]");
+            Assert.Matches(Utils.EmptyMessageCheck, "  ");
             Assert.Equal(Message.Direction.Sent, Utils.WhatDirIsThis("Majd = [picture majd - mer]"));
             Assert.Equal(Message.Direction.Received, Utils.WhatDirIsThis("Majd, tu es là ?"));
             Assert.Equal("[picture majd - mer]", MessageManager.CleanMessageContent(" Majd =  [picture majd - mer] "));
