@@ -22,7 +22,6 @@ namespace EMMA.ConversationScreen
         public string ID { get; private set; }
         public bool IsLoaded { get; set; }
         public int NextY { get { return bounds.Height; } }
-        public bool IsEmpty { get { return children.Count <= (separator == null ? 0 : 1); } }
         public Rectangle SeparatorBounds { get { return separator?.Bounds ?? Rectangle.Empty; } }
 
         public DayOfMessages(Game game, string id, int width, bool withDate) : base(game, new Rectangle(0, 0, width, MessageMargin.Y))
@@ -177,13 +176,14 @@ namespace EMMA.ConversationScreen
             return $"Nour - {Constants.Get($"status-{status}")}";
         }
 
+        /// <summary>
+        /// A day of the chat under its date; a stored day without messages (the database always
+        /// indexes the day it starts on) is left out.
+        /// </summary>
         public DayOfMessages AddDay(string dayID)
         {
-            // A day that was opened but got no message (the database always indexes one) makes
-            // way for the next.
-            DayOfMessages empty = days.LastOrDefault();
-            if (empty != null && empty.IsLoaded && empty.IsEmpty)
-                children.Remove(empty);
+            if (screen != null && Database.GetDB().GetMessagesForDay(dayID).Count == 0)
+                return null;
             DayOfMessages day = new DayOfMessages(Game, dayID, viewport.Width, screen != null);
             Add(day);
             return day;
