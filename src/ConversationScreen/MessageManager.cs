@@ -104,8 +104,9 @@ namespace EMMA.ConversationScreen
                 int height = days.Sum(day => day.Bounds.Height);
                 if (typebox)
                     height += typeboxHeight + DayOfMessages.MessageMargin.Y;
+                // The end stands clear of the footer bar, which the ended chat reaches down to.
                 if (endText != null)
-                    height += endText.Bounds.Height + DayOfMessages.MessageMargin.Y * 2;
+                    height += endText.Bounds.Height + DayOfMessages.MessageMargin.Y * 2 + Footer.Height;
                 return height;
             }
         }
