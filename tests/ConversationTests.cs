@@ -76,6 +76,34 @@ namespace EMMA.Tests
         }
 
         [Fact]
+        public void ScrollingUpHoldsNewLinesUntilTheChatIsBackAtTheBottom()
+        {
+            game.Run(() =>
+            {
+                game.Fresh();
+                ConversationScreen.ConversationScreen chat = game.NewConversation();
+                game.Play(chat, () => game.Stored("0305").Count >= 6);
+                MessageManager messages = GameFixture.Field<MessageManager>(chat, "messages");
+                Assert.True(messages.IsFullScrolled);
+
+                chat.HandleInputs(new GameTime(), FakeTouch.Drag(game.Game, game.Game.Viewport.Center, new Vector2(0, 300)));
+                Assert.False(messages.IsFullScrolled);
+                int stored = game.Stored("0305").Count;
+                for (int i = 0; i < 60; i++)
+                    game.Step(250);
+                // The line already on its way still shows; the next ones wait.
+                Assert.InRange(game.Stored("0305").Count, stored, stored + 1);
+                stored = game.Stored("0305").Count;
+
+                PictureGameElement down = GameFixture.Field<PictureGameElement>(chat, "scrollToBottom");
+                Assert.True(down.Alpha > 0);
+                game.Tap(down.Bounds);
+                Assert.True(messages.IsFullScrolled);
+                game.StepUntil(() => game.Stored("0305").Count > stored);
+            });
+        }
+
+        [Fact]
         public void AQuitSavesTheStoryAndANewStartGoesOnWithNoLineRepeatedOrLost()
         {
             game.Run(() =>

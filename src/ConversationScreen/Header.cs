@@ -35,9 +35,13 @@ namespace EMMA.ConversationScreen
             UpdateLanguage();
         }
 
+        /// <summary>
+        /// Nour's status in the current language.
+        /// </summary>
         public void UpdateLanguage()
         {
-            status = null;
+            Database.NOUR_STATE state = screen.Story?.NourState ?? Database.NOUR_STATE.NOT_SET;
+            status = Constants.Get($"status-{(state == Database.NOUR_STATE.NOT_SET ? "online" : state.ToString().ToLower())}");
         }
 
         public void MakeMapButtonGlow()
@@ -48,8 +52,7 @@ namespace EMMA.ConversationScreen
         public override void Update(GameTime gameTime, Point translation)
         {
             base.Update(gameTime, translation);
-            Database.NOUR_STATE state = screen.Story?.NourState ?? Database.NOUR_STATE.NOT_SET;
-            status = Constants.Get($"status-{(state == Database.NOUR_STATE.NOT_SET ? "online" : state.ToString().ToLower())}");
+            UpdateLanguage();
             glowTime += gameTime.ElapsedGameTime.TotalMilliseconds;
             // The glow pulses the button's alpha once a second.
             mapButton.Alpha = glowing ? 0.55f + 0.45f * (float)Math.Cos(glowTime / 1000 * MathHelper.TwoPi) : 1f;
@@ -85,8 +88,7 @@ namespace EMMA.ConversationScreen
             float nameHeight = font.LineSpacing * nameScale, statusHeight = font.LineSpacing * statusScale;
             float top = bounds.Center.Y - (nameHeight + statusHeight) / 2;
             spriteBatch.DrawString(font, "Nour", new Vector2(x, top), Color.White, 0f, Vector2.Zero, nameScale, SpriteEffects.None, 0f);
-            if (status != null)
-                spriteBatch.DrawString(font, status, new Vector2(x, top + nameHeight), Configuration.LightGrey, 0f, Vector2.Zero, statusScale, SpriteEffects.None, 0f);
+            spriteBatch.DrawString(font, status, new Vector2(x, top + nameHeight), Configuration.LightGrey, 0f, Vector2.Zero, statusScale, SpriteEffects.None, 0f);
             mapButton.Draw(gameTime, spriteBatch);
             optionsButton.Draw(gameTime, spriteBatch);
         }
