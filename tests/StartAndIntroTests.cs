@@ -40,7 +40,7 @@ namespace EMMA.Tests
                 Assert.Single(game.Screens);
 
                 game.StepUntil(() => GameFixture.Field<MessageManager>(intro, "messages")?.Bounds.Height > 200);
-                Assert.Equal(MusicManager.Stop, game.Game.MusicManager.Current == 5 ? MusicManager.Stop : game.Game.MusicManager.Current);
+                Assert.Equal(5, game.Game.MusicManager.Current);
 
                 // The first press shows the hint, the second skips to the title.
                 game.Tap(game.Game.Viewport);

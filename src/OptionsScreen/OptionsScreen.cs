@@ -7,11 +7,11 @@ namespace EMMA.OptionsScreen
 {
     /// <summary>
     /// A plain rectangle of a given width with its label centred, as tall as the label needs.
+    /// No caller gives it an icon.
     /// </summary>
     class Button : GameElement
     {
         private string text;
-        private Texture2D icon;
         private Color textColor, backgroundColor;
         private bool upperCase;
         private SpriteFont font;
@@ -21,7 +21,6 @@ namespace EMMA.OptionsScreen
         public Button(Game game, string text, Texture2D icon, Color textColor, Color backgroundColor, Point position, int width, bool upperCase = true)
             : base(game, new Rectangle(position, new Point(width, 0)))
         {
-            this.icon = icon;
             this.textColor = textColor;
             this.backgroundColor = backgroundColor;
             this.upperCase = upperCase;
@@ -41,8 +40,6 @@ namespace EMMA.OptionsScreen
         public override void Draw(GameTime gameTime, SpriteBatch spriteBatch)
         {
             spriteBatch.Draw(Configuration.PlainColor, bounds, backgroundColor * Alpha);
-            if (icon != null)
-                spriteBatch.Draw(icon, new Rectangle(bounds.Left + padding.X, bounds.Top + padding.Y, bounds.Height - padding.Y * 2, bounds.Height - padding.Y * 2), Color.White * Alpha);
             float y = bounds.Top + padding.Y;
             foreach (string line in CenteredWrappedTextGameElement.Wrap(text, font, scale, bounds.Width - padding.X * 2))
             {
