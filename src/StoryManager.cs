@@ -241,7 +241,7 @@ namespace EMMA
                 commandMatch = Utils.WaitCmdCheck.Match(nextMessage);
                 if (commandMatch.Success)
                 {
-                    onWaitCmd(Convert.ToDouble(commandMatch.Groups[2].Value), commandMatch);
+                    onWaitCmd(Convert.ToDouble(commandMatch.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture), commandMatch);
                     return consumeNextMessage(isFromChoice);
                 }
 
@@ -291,7 +291,7 @@ namespace EMMA
             }
             else
             {
-                return double.Parse(commandMatch.Groups[2].Value);
+                return double.Parse(commandMatch.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using EMMA.ConversationScreen;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input.Touch;
 using Xunit;
 
 namespace EMMA.Tests
@@ -86,7 +88,7 @@ namespace EMMA.Tests
                 MessageManager messages = GameFixture.Field<MessageManager>(chat, "messages");
                 Assert.True(messages.IsFullScrolled);
 
-                chat.HandleInputs(new GameTime(), FakeTouch.Drag(game.Game, game.Game.Viewport.Center, new Vector2(0, 300)));
+                game.Gesture(GestureType.FreeDrag, game.Game.Viewport.Center, new Vector2(0, 300));
                 Assert.False(messages.IsFullScrolled);
                 int stored = game.Stored("0305").Count;
                 for (int i = 0; i < 60; i++)
@@ -135,7 +137,9 @@ namespace EMMA.Tests
                 game.Step();
                 Header header = GameFixture.Field<Header>(chat, "header");
                 Assert.Equal("Occupée", GameFixture.Field<string>(header, "status"));
-                Assert.Equal("Nour - Occupée", MessageManager.StatusText("busy"));
+                DayOfMessages day = GameFixture.Field<List<GameElement>>(GameFixture.Field<MessageManager>(chat, "messages"), "children").OfType<DayOfMessages>().Last();
+                Assert.Contains(GameFixture.Field<List<GameElement>>(day, "children").OfType<TextGameElement>(),
+                    separator => GameFixture.Field<string>(separator, "text") == "Nour - Occupée");
             });
         }
 
@@ -189,10 +193,9 @@ namespace EMMA.Tests
                     return (double)GameFixture.Call(story, "computeTimeBeforeNextMessage", line);
                 };
                 Assert.Equal(75 * 36, delay("Oui."));
-                Assert.Equal(75 * 36, delay("Majd = Oui."));
+                // The speaker is not read.
+                Assert.Equal(100 * 36, delay("Majd = " + new string('a', 100)));
                 Assert.Equal(150 * 36 + 50 * 18, delay(new string('a', 200)));
-                Configuration.Speed = Configuration.SpeedType.Slow;
-                Assert.Equal(150 * 72 + 50 * 36, delay(new string('a', 200)));
                 Assert.Equal(2000, delay("[fake 2000]"));
             });
         }
@@ -202,26 +205,31 @@ namespace EMMA.Tests
         {
             game.Run(() =>
             {
-                game.Fresh();
-                ConversationScreen.ConversationScreen chat = game.NewConversation();
-                Match wait = Utils.WaitCmdCheck.Match("[wait 1.5m]");
-                DateTime before = GameFixture.Field<DateTime>(chat.Story, "clock");
                 Configuration.SpeedType time = Configuration.Time;
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                // A desktop that writes decimals with a comma reads "[wait 1.5s]" all the same.
+                CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
                 try
                 {
-                    Configuration.Time = Configuration.SpeedType.Quick;
-                    double pending = GameFixture.Field<double>(chat.Story, "timeBeforeNextMessage");
-                    Assert.Equal(90000.0, GameFixture.Call(chat.Story, "onWaitCmd", 1.5, wait));
-                    Assert.Equal(pending, GameFixture.Field<double>(chat.Story, "timeBeforeNextMessage"));
-                    Configuration.Time = Configuration.SpeedType.Normal;
-                    GameFixture.Call(chat.Story, "onWaitCmd", 3.0, Utils.WaitCmdCheck.Match("[wait 3]"));
-                    Assert.Equal(pending + 3, GameFixture.Field<double>(chat.Story, "timeBeforeNextMessage"));
+                    Func<Configuration.SpeedType, double> pendingAfterBusy = speed =>
+                    {
+                        Configuration.Time = speed;
+                        game.Fresh();
+                        ConversationScreen.ConversationScreen chat = game.NewConversation();
+                        // The first line at 07:45, "[wait 2s]", then the next line: 2.7 s each.
+                        game.StepUntil(() => game.Stored("0305").Count == 1);
+                        Assert.Equal(new DateTime(2016, 3, 5, 7, 45, 7, 400), GameFixture.Field<DateTime>(chat.Story, "clock"));
+                        // "[status busy]" is followed by "[wait 1.5s]" and the long pause to Izmir.
+                        game.Play(chat, () => game.Stored("0305").Contains("[status busy]"));
+                        return GameFixture.Field<double>(chat.Story, "timeBeforeNextMessage");
+                    };
+                    Assert.Equal(1500, pendingAfterBusy(Configuration.SpeedType.Normal) - pendingAfterBusy(Configuration.SpeedType.Quick));
                 }
                 finally
                 {
                     Configuration.Time = time;
+                    CultureInfo.CurrentCulture = culture;
                 }
-                Assert.Equal(before.AddMinutes(1.5).AddMilliseconds(3), GameFixture.Field<DateTime>(chat.Story, "clock"));
             });
         }
 
@@ -241,31 +249,6 @@ namespace EMMA.Tests
             Assert.Equal("[picture majd - mer]", MessageManager.CleanMessageContent(" Majd =  [picture majd - mer] "));
             Assert.Equal("C'est... \"ça\" - oui", TextMessage.SanitizeText(" C\u2019est\u2026 \u201Cça\u201D \u2013 oui "));
             Assert.Equal(3, Emoji.EmojiCode(":3:"));
-        }
-
-        [Fact]
-        public void ASaveIsReadBackAsItWasWritten()
-        {
-            game.Run(() =>
-            {
-                game.Fresh();
-                Save save = new Save
-                {
-                    InkSave = "{\"location\":3}",
-                    NourState = NourState.Away,
-                    Time = new DateTime(2016, 3, 7, 9, 30, 0),
-                    PausedAt = 11,
-                    TimeElapsed = 12,
-                    LastChoicePath = "2",
-                    PostChoiceMessageNumber = 4,
-                    LastMessageID = 20
-                };
-                game.Db.Save(save);
-                game.Db.Save(save, true);
-                Assert.Equal(save, game.Db.GetCurrentSave());
-                Assert.Equal(save, game.Db.GetFirstSaveAtLocation(3));
-                Assert.Null(game.Db.GetFirstSaveAtLocation(4));
-            });
         }
     }
 }

@@ -19,7 +19,9 @@ namespace EMMA.Tests
     /// </summary>
     public sealed class GameFixture : IDisposable
     {
-        private static readonly MethodInfo update = typeof(Game).GetMethod("Update", BindingFlags.NonPublic | BindingFlags.Instance);
+        // The game loop's own frame: update, then draw and present.
+        private static readonly MethodInfo update = typeof(Game).GetMethod("DoUpdate", BindingFlags.NonPublic | BindingFlags.Instance);
+        private static readonly MethodInfo draw = typeof(Game).GetMethod("DoDraw", BindingFlags.NonPublic | BindingFlags.Instance);
         // Work that other threads leave for the game's thread, such as loading a texture.
         private static readonly MethodInfo uiThreadWork = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading")
             .GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Static);
@@ -62,13 +64,15 @@ namespace EMMA.Tests
         }
 
         /// <summary>
-        /// One update of the whole game, ms milliseconds after the last one.
+        /// One whole frame of the game, ms milliseconds after the last one.
         /// </summary>
         internal void Step(double ms = 100)
         {
             total += TimeSpan.FromMilliseconds(ms);
-            update.Invoke(Game, new object[] { new GameTime(total, TimeSpan.FromMilliseconds(ms)) });
+            GameTime time = new GameTime(total, TimeSpan.FromMilliseconds(ms));
+            update.Invoke(Game, new object[] { time });
             uiThreadWork.Invoke(null, null);
+            draw.Invoke(Game, new object[] { time });
         }
 
         internal void StepUntil(Func<bool> condition, double ms = 250, int max = 4000)
@@ -142,22 +146,20 @@ namespace EMMA.Tests
         internal List<Screen> Screens { get { return Field<List<Screen>>(Game.ScreenManager, "screens"); } }
 
         /// <summary>
-        /// Taps the top screen at a point of the phone, as the mouse would.
+        /// One frame's input for the top screen: a gesture at a point of the phone, put into the
+        /// game's own touch manager among that frame's gestures.
         /// </summary>
+        internal void Gesture(GestureType type, Point at, Vector2 delta = default)
+        {
+            TouchManager touch = Game.ScreenManager.TouchManager;
+            touch.ConsumeGestures();
+            touch.Gestures().Add(new GestureSample(type, TimeSpan.Zero, at.ToVector2(), Vector2.Zero, delta, Vector2.Zero));
+            Top.HandleInputs(new GameTime(), touch);
+        }
+
         internal void Tap(Point point)
         {
-            FakeTouch touch = new FakeTouch(Game, point);
-            PropertyInfo current = typeof(ScreenManager).GetProperty("TouchManager");
-            TouchManager mouse = Game.ScreenManager.TouchManager;
-            current.SetValue(Game.ScreenManager, touch);
-            try
-            {
-                Top.HandleInputs(new GameTime(), touch);
-            }
-            finally
-            {
-                current.SetValue(Game.ScreenManager, mouse);
-            }
+            Gesture(GestureType.Tap, point);
         }
 
         internal void Tap(Rectangle bounds)
@@ -186,34 +188,6 @@ namespace EMMA.Tests
         public void Dispose()
         {
             work.CompleteAdding();
-        }
-    }
-
-    /// <summary>
-    /// The mouse of the desktop build, with one tap at a given point of the phone.
-    /// </summary>
-    class FakeTouch : Desktop.TouchManagerWithMouse
-    {
-        private Point? tap;
-
-        public FakeTouch(Game game, Point? tap) : base(game)
-        {
-            this.tap = tap;
-        }
-
-        public override bool IsTapped(Rectangle bounds, Rectangle? verification = null, bool mustConsume = true)
-        {
-            return tap != null && bounds.Contains(tap.Value) && (verification == null || verification.Value.Contains(tap.Value));
-        }
-
-        /// <summary>
-        /// A drag of the mouse at a point, with no tap.
-        /// </summary>
-        public static FakeTouch Drag(Game game, Point at, Vector2 delta)
-        {
-            FakeTouch touch = new FakeTouch(game, null);
-            touch.gestures.Add(new GestureSample(GestureType.FreeDrag, TimeSpan.Zero, at.ToVector2(), Vector2.Zero, delta, Vector2.Zero));
-            return touch;
         }
     }
 

@@ -3,6 +3,7 @@ using System.Linq;
 using EMMA.CameraScreen;
 using EMMA.ConversationScreen;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
@@ -35,10 +36,9 @@ namespace EMMA.Tests
                     .SelectMany(day => GameFixture.Field<List<GameElement>>(day, "children")), element => element is PictureMessageReceived);
                 Assert.Equal("selfies/alep", GameFixture.Field<List<Texture2D>>(game.Game, "background")[0].Name);
 
-                // The next start puts the last picture back.
-                GameFixture.Call(game.Game, "releaseBackground");
-                GameFixture.Call(game.Game, "setStuffToDefault");
-                Assert.Equal("selfies/alep", GameFixture.Field<List<Texture2D>>(game.Game, "background")[0].Name);
+                // A restart forgets the pictures and clears the backdrop.
+                game.Game.RestartStory();
+                Assert.Empty(GameFixture.Field<List<Texture2D>>(game.Game, "background"));
             });
         }
 
@@ -114,7 +114,7 @@ namespace EMMA.Tests
                 game.StepUntil(() => GameFixture.Field<Animation>(map, "animation") == null);
                 Assert.Equal(2.2f, GameFixture.Field<float>(map, "scale"));
                 Point before = map.Location;
-                mapScreen.HandleInputs(new GameTime(), FakeTouch.Drag(game.Game, game.Game.Viewport.Center, new Vector2(-80, -60)));
+                game.Gesture(GestureType.FreeDrag, game.Game.Viewport.Center, new Vector2(-80, -60));
                 Assert.Equal(before - new Point(80, 60), map.Location);
 
                 game.Tap(bar);

@@ -119,7 +119,7 @@ namespace EMMA.Desktop
         /// </summary>
         public override bool IsTapped(Rectangle bounds, Rectangle? verification = null, bool mustConsume = true)
         {
-            if (!base.IsTapped(bounds, verification))
+            if (!base.IsTapped(bounds, verification, mustConsume))
             {
                 if (IsTouchDown && !WasTouchDown && bounds.Contains(mousePosition) && (!verification.HasValue || verification.Value.Contains(mousePosition)))
                 {

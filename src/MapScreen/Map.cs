@@ -724,7 +724,7 @@ namespace EMMA.MapScreen
 				{
 					zoomOut();
 				}
-				else if (touchManager.IsTapped(viewport))
+				else if (touchManager.IsTapped(viewport, null, false))
 				{
 					handleSelectInput(touchManager);
 				}
