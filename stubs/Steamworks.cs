@@ -7,8 +7,6 @@ namespace Facepunch.Steamworks
 {
     public enum OperatingSystem
     {
-        Windows,
-        Linux,
         Osx
     }
 
@@ -20,14 +18,9 @@ namespace Facepunch.Steamworks
 
     public static class Config
     {
-        public static OperatingSystem? ForcedOperatingSystem { get; private set; }
-
-        public static Architecture? ForcedArchitecture { get; private set; }
-
+        // With no Steam client there is no platform to force.
         public static void ForcePlatform(OperatingSystem os, Architecture arch)
         {
-            ForcedOperatingSystem = os;
-            ForcedArchitecture = arch;
         }
     }
 
@@ -35,13 +28,10 @@ namespace Facepunch.Steamworks
     {
         public Client(uint appId)
         {
-            AppId = appId;
             IsValid = true;
             Achievements = new Achievements();
             Overlay = new Overlay(Achievements);
         }
-
-        public uint AppId { get; }
 
         public ulong SteamId { get; } = 76561197960287930UL;
 

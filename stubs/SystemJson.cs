@@ -20,14 +20,9 @@ namespace System.Json
         Boolean
     }
 
-    public abstract class JsonValue : IEnumerable
+    public abstract class JsonValue
     {
         public abstract JsonType JsonType { get; }
-
-        public virtual int Count
-        {
-            get { throw new InvalidOperationException("This JSON value has no count."); }
-        }
 
         public virtual JsonValue this[string key]
         {
@@ -38,7 +33,6 @@ namespace System.Json
         public virtual JsonValue this[int index]
         {
             get { throw new InvalidOperationException("This JSON value has no indexes."); }
-            set { throw new InvalidOperationException("This JSON value has no indexes."); }
         }
 
         public virtual bool ContainsKey(string key)
@@ -56,11 +50,6 @@ namespace System.Json
             {
                 return fromToken(JToken.ReadFrom(reader));
             }
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            throw new InvalidOperationException("This JSON value is not enumerable.");
         }
 
         private static JsonValue fromToken(JToken token)
@@ -136,11 +125,6 @@ namespace System.Json
             get { return JsonType.Object; }
         }
 
-        public override int Count
-        {
-            get { return members.Count; }
-        }
-
         public ICollection<string> Keys
         {
             get { return members.Keys; }
@@ -187,7 +171,7 @@ namespace System.Json
             get { return JsonType.Array; }
         }
 
-        public override int Count
+        public int Count
         {
             get { return items.Count; }
         }
@@ -195,7 +179,6 @@ namespace System.Json
         public override JsonValue this[int index]
         {
             get { return items[index]; }
-            set { items[index] = value; }
         }
 
         public IEnumerator<JsonValue> GetEnumerator()

@@ -5,8 +5,6 @@ namespace Ink.Runtime
     {
         public string text { get; set; }
 
-        public int index { get; set; }
-
         // Path of the container holding the choice point, and of the container the choice leads to.
         internal string sourcePath;
         internal string targetPath;

@@ -1,6 +1,6 @@
 // Replacement for the ink runtime (Ink.Runtime): one container of compiled ink JSON (an array
 // whose last element is null or a dict of named sub-containers, "#f" count flags and "#n" name),
-// and the dict instructions ({"->"}, {"*"}, {"VAR="}, {"temp="}, {"VAR?"}, {"CNT?"}) inside it.
+// and the dict instructions ({"->"}, {"*"}, {"VAR="}) inside it.
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -77,10 +77,6 @@ namespace Ink.Runtime
                     return new Instruction((JObject)token);
                 case JTokenType.Integer:
                     return (int)token;
-                case JTokenType.Float:
-                    return (float)token;
-                case JTokenType.Boolean:
-                    return (bool)token;
                 case JTokenType.String:
                     return (string)token;
                 default:
@@ -100,7 +96,7 @@ namespace Ink.Runtime
         public Instruction(JObject json)
         {
             Source = json.ToString(Formatting.None);
-            foreach (string kind in new[] { "->", "*", "VAR=", "temp=", "VAR?", "CNT?" })
+            foreach (string kind in new[] { "->", "*", "VAR=" })
             {
                 if (json[kind] != null && json[kind].Type == JTokenType.String)
                 {
@@ -112,7 +108,7 @@ namespace Ink.Runtime
             Reassign = json["re"] != null && (bool)json["re"];
             foreach (JProperty property in json.Properties())
             {
-                if (property.Name != Kind && !(property.Name == "flg" && Kind == "*") && !(property.Name == "re" && (Kind == "VAR=" || Kind == "temp=")))
+                if (property.Name != Kind && !(property.Name == "flg" && Kind == "*") && !(property.Name == "re" && Kind == "VAR="))
                 {
                     // Variable diverts, conditional diverts, function calls and so on are not supported.
                     Kind = null;

@@ -115,7 +115,6 @@ namespace Ink.Runtime
             }
             Choice choice = state.CurrentChoices[choiceIdx];
             state.CurrentChoices.Clear();
-            state.TurnIndex++;
             state.Container = ContainerAt(choice.sourcePath);
             enter(ContainerAt(choice.targetPath), 0);
         }
@@ -185,14 +184,6 @@ namespace Ink.Runtime
                         state.EvalStack.Add(state.Strings.Pop().ToString());
                         state.InExpression = true;
                         return false;
-                    case "out":
-                        emit(Convert.ToString(pop(), CultureInfo.InvariantCulture));
-                        return false;
-                    case "pop":
-                        pop();
-                        return false;
-                    case "nop":
-                        return false;
                     case "done":
                     case "end":
                         state.Container = null;
@@ -204,7 +195,7 @@ namespace Ink.Runtime
             }
             if (instruction == null)
             {
-                // An int, float or bool literal.
+                // An int literal.
                 if (state.InExpression)
                 {
                     state.EvalStack.Add(content);
@@ -233,49 +224,28 @@ namespace Ink.Runtime
                     }
                     state.VariablesState.Globals[instruction.Target] = pop();
                     return false;
-                case "temp=":
-                    state.Temps[instruction.Target] = pop();
-                    return false;
-                case "VAR?":
-                    object value;
-                    if (!state.Temps.TryGetValue(instruction.Target, out value) && !state.VariablesState.Globals.TryGetValue(instruction.Target, out value))
-                    {
-                        throw new InvalidOperationException("ink variable '" + instruction.Target + "' is not declared.");
-                    }
-                    state.EvalStack.Add(value);
-                    return false;
-                case "CNT?":
-                    resolve(state.Container, instruction.Target, out target, out index);
-                    state.EvalStack.Add(state.VisitCountAtPathString(target.Path));
-                    return false;
                 default:
                     throw new NotSupportedException("ink instruction " + instruction.Source + " is not supported by this runtime.");
             }
         }
 
         // Flags: 1 has a condition, 2 start content, 4 choice-only content, 8 invisible default,
-        // 16 once only. The condition is on top of the stack, the choice-only text under it.
+        // 16 once only. The choice-only text is on top of the stack.
         private void addChoice(Instruction choicePoint)
         {
-            if ((choicePoint.Flags & (2 | 8)) != 0)
+            if ((choicePoint.Flags & (1 | 2 | 8)) != 0)
             {
                 throw new NotSupportedException("ink choice " + choicePoint.Source + " is not supported by this runtime (use '* [label]').");
             }
-            bool visible = (choicePoint.Flags & 1) == 0 || isTruthy(pop());
             string text = (choicePoint.Flags & 4) != 0 ? Convert.ToString(pop(), CultureInfo.InvariantCulture) : "";
             Container target;
             int index;
             resolve(state.Container, choicePoint.Target, out target, out index);
-            if ((choicePoint.Flags & 16) != 0 && state.VisitCountAtPathString(target.Path) > 0)
-            {
-                visible = false;
-            }
-            if (visible)
+            if ((choicePoint.Flags & 16) == 0 || state.VisitCountAtPathString(target.Path) == 0)
             {
                 state.CurrentChoices.Add(new Choice
                 {
                     text = text.Trim(),
-                    index = state.CurrentChoices.Count,
                     sourcePath = state.Container.Path,
                     targetPath = target.Path
                 });
@@ -406,19 +376,6 @@ namespace Ink.Runtime
             object value = state.EvalStack[state.EvalStack.Count - 1];
             state.EvalStack.RemoveAt(state.EvalStack.Count - 1);
             return value;
-        }
-
-        private static bool isTruthy(object value)
-        {
-            if (value is bool)
-            {
-                return (bool)value;
-            }
-            if (value is string)
-            {
-                return ((string)value).Length > 0;
-            }
-            return Convert.ToDouble(value, CultureInfo.InvariantCulture) != 0;
         }
 
         // Per line: runs of spaces and tabs become one space, and none is left at either end.

@@ -1,6 +1,6 @@
 // Replacement for the ink runtime (Ink.Runtime): everything that changes while a story plays
-// (position, temporary and global variables, visit counts, turn index, current choices, evaluation
-// stack and the output of the last Continue), saved to and restored from JSON.
+// (position, global variables, visit counts, current choices, evaluation stack and the output of
+// the last Continue), saved to and restored from JSON.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,10 +19,8 @@ namespace Ink.Runtime
         // the flow has stopped (at choices or at the end).
         internal Container Container;
         internal int Index;
-        internal readonly Dictionary<string, object> Temps = new Dictionary<string, object>();
         internal readonly VariablesState VariablesState = new VariablesState();
         internal readonly Dictionary<string, int> Visits = new Dictionary<string, int>();
-        internal int TurnIndex;
         internal readonly List<Choice> CurrentChoices = new List<Choice>();
         internal readonly List<object> EvalStack = new List<object>();
         internal readonly StringBuilder Output = new StringBuilder();
@@ -52,14 +50,11 @@ namespace Ink.Runtime
             JObject json = new JObject
             {
                 ["pointer"] = Container == null ? JValue.CreateNull() : new JObject { ["container"] = Container.Path, ["index"] = Index },
-                ["temps"] = new JObject(Temps.Select(x => new JProperty(x.Key, x.Value))),
                 ["variables"] = new JObject(VariablesState.Globals.Select(x => new JProperty(x.Key, x.Value))),
                 ["visits"] = new JObject(Visits.Select(x => new JProperty(x.Key, x.Value))),
-                ["turnIndex"] = TurnIndex,
                 ["choices"] = new JArray(CurrentChoices.Select(x => new JObject
                 {
                     ["text"] = x.text,
-                    ["index"] = x.index,
                     ["source"] = x.sourcePath,
                     ["target"] = x.targetPath
                 })),
@@ -85,14 +80,11 @@ namespace Ink.Runtime
             JToken pointer = saved["pointer"];
             Container container = pointer.Type == JTokenType.Null ? null : story.ContainerAt((string)pointer["container"]);
             int index = pointer.Type == JTokenType.Null ? 0 : (int)pointer["index"];
-            List<KeyValuePair<string, object>> temps = ((JObject)saved["temps"]).Properties().Select(x => new KeyValuePair<string, object>(x.Name, valueOf(x.Value))).ToList();
             List<KeyValuePair<string, object>> globals = ((JObject)saved["variables"]).Properties().Select(x => new KeyValuePair<string, object>(x.Name, valueOf(x.Value))).ToList();
             List<KeyValuePair<string, int>> visits = ((JObject)saved["visits"]).Properties().Select(x => new KeyValuePair<string, int>(x.Name, (int)x.Value)).ToList();
-            int turnIndex = (int)saved["turnIndex"];
             List<Choice> choices = saved["choices"].Select(x => new Choice
             {
                 text = (string)x["text"],
-                index = (int)x["index"],
                 sourcePath = (string)x["source"],
                 targetPath = (string)x["target"]
             }).ToList();
@@ -101,10 +93,8 @@ namespace Ink.Runtime
 
             Container = container;
             Index = index;
-            replace(Temps, temps);
             replace(VariablesState.Globals, globals);
             replace(Visits, visits);
-            TurnIndex = turnIndex;
             CurrentChoices.Clear();
             CurrentChoices.AddRange(choices);
             EvalStack.Clear();
@@ -129,12 +119,8 @@ namespace Ink.Runtime
             {
                 case JTokenType.Integer:
                     return (int)token;
-                case JTokenType.Float:
-                    return (float)token;
                 case JTokenType.String:
                     return (string)token;
-                case JTokenType.Boolean:
-                    return (bool)token;
                 default:
                     throw new FormatException("Unexpected value in saved ink state: " + token.ToString(Formatting.None));
             }

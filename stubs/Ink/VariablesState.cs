@@ -1,6 +1,5 @@
 // Replacement for the ink runtime (Ink.Runtime): the story's global (VAR) variables, as boxed
-// int, float, string or bool values.
-using System;
+// int or string values.
 using System.Collections.Generic;
 
 namespace Ink.Runtime
@@ -13,7 +12,7 @@ namespace Ink.Runtime
         {
         }
 
-        // Null when the variable is not declared; setting an undeclared variable throws.
+        // Null when the variable is not declared.
         public object this[string variableName]
         {
             get
@@ -21,27 +20,6 @@ namespace Ink.Runtime
                 object value;
                 return Globals.TryGetValue(variableName, out value) ? value : null;
             }
-            set
-            {
-                if (!Globals.ContainsKey(variableName))
-                {
-                    throw new InvalidOperationException("Cannot set ink variable '" + variableName + "': it is not declared in the story.");
-                }
-                Globals[variableName] = CheckValue(value);
-            }
-        }
-
-        internal static object CheckValue(object value)
-        {
-            if (value is double)
-            {
-                return (float)(double)value;
-            }
-            if (value is int || value is float || value is string || value is bool)
-            {
-                return value;
-            }
-            throw new ArgumentException("ink variables hold int, float, string or bool values, not " + (value == null ? "null" : value.GetType().Name) + ".");
         }
     }
 }
