@@ -75,7 +75,7 @@ namespace EMMA.Tests
             draw.Invoke(Game, new object[] { time });
         }
 
-        internal void StepUntil(Func<bool> condition, double ms = 250, int max = 4000)
+        internal void StepUntil(Func<bool> condition, double ms = 250, int max = 400)
         {
             for (int i = 0; i < max && !condition(); i++)
                 Step(ms);
@@ -113,7 +113,7 @@ namespace EMMA.Tests
         {
             ConversationScreen.Footer footer = Field<ConversationScreen.Footer>(conversation, "footer");
             ConversationScreen.TextMessageToSend sender = Field<ConversationScreen.TextMessageToSend>(conversation, "sender");
-            for (int i = 0; i < 6000 && !done(); i++)
+            for (int i = 0; i < 1000 && !done(); i++)
             {
                 ConversationScreen.FooterChoices panel = Field<ConversationScreen.FooterChoices>(footer, "active");
                 if (Top == conversation && conversation.Story.State == StoryState.Waiting && panel.IsFullyOpen)
