@@ -33,7 +33,8 @@ namespace EMMA
         {
             try
             {
-                JsonValue json = JsonValue.Load(new StreamReader(TitleContainer.OpenStream($"Content/constants/constants-{language}.json")));
+                using StreamReader reader = new StreamReader(TitleContainer.OpenStream($"Content/constants/constants-{language}.json"));
+                JsonValue json = JsonValue.Load(reader);
                 constants[language] = new Dictionary<string, string>();
 
                 if (json.JsonType == JsonType.Object)

@@ -218,8 +218,8 @@ namespace EMMA
 
             // Matches by substring on the serialized story state, so the text must contain
             // "location":N with no space. Entry id 0, the current save, is never returned, and the
-            // last match wins.
-            var o = a.LastOrDefault(_sv => (int)_sv["id"] != 0 && ((string)_sv["ctnt"]).Contains($"\"location\":{locationID}"));
+            // first match wins.
+            var o = a.FirstOrDefault(_sv => (int)_sv["id"] != 0 && ((string)_sv["ctnt"]).Contains($"\"location\":{locationID}"));
             if (o != default(JToken))
                 return new Save(o);
             else

@@ -37,7 +37,8 @@ namespace EMMA
 
             try
             {
-                JsonValue json = JsonValue.Load(new StreamReader(Microsoft.Xna.Framework.TitleContainer.OpenStream("Content/constants/map.json")));
+                using StreamReader reader = new StreamReader(Microsoft.Xna.Framework.TitleContainer.OpenStream("Content/constants/map.json"));
+                JsonValue json = JsonValue.Load(reader);
 
                 if (json.JsonType == JsonType.Object)
                 {

@@ -56,7 +56,8 @@ namespace EMMA
         {
             get
             {
-                return touchPanelState.Count > 0;
+                // A lifted finger stays in the state for one frame, marked Released.
+                return touchPanelState.Any(touchLocation => touchLocation.State != TouchLocationState.Released);
             }
         }
 
@@ -70,7 +71,7 @@ namespace EMMA
 
         public virtual bool IsTouchDownOn(Rectangle bounds)
         {
-            return touchPanelState.Where(touchLocation => bounds.Contains(touchLocation.Position)).Count() > 0;
+            return touchPanelState.Where(touchLocation => touchLocation.State != TouchLocationState.Released && bounds.Contains(touchLocation.Position)).Count() > 0;
         }
 
         /// <summary>

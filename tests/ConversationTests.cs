@@ -51,6 +51,22 @@ namespace EMMA.Tests
                 game.StepUntil(() => !footer.IsOpen);
                 game.StepUntil(() => game.Stored("0305").Count == day.Count + 2);
                 Assert.Equal("Promis. Je t'écris dès que je peux.", game.Stored("0305").Last());
+
+                // A delayed call may queue another one from inside its own call.
+                bool called = false;
+                chat.CallInMs(0, () => chat.CallInMs(0, () => called = true));
+                game.Step();
+                game.Step();
+                Assert.True(called);
+
+                // Emoji choices wrap to a new row each time a row is full, the third one too.
+                footer.AddChoices(Enumerable.Repeat(":1:", 20).ToArray());
+                game.Step();
+                List<Rectangle> emojis = GameFixture.Field<List<GameElement>>(GameFixture.Field<FooterChoices>(footer, "active"), "children").Select(emoji => emoji.Bounds).ToList();
+                Assert.Equal(3, emojis.Select(emoji => emoji.Y).Distinct().Count());
+                for (int i = 0; i < emojis.Count; i++)
+                    for (int j = i + 1; j < emojis.Count; j++)
+                        Assert.False(emojis[i].Intersects(emojis[j]), $"emojis {i} and {j} overlap");
             });
         }
 

@@ -61,6 +61,15 @@ namespace EMMA.Tests
                 Configuration.Music = false;
                 Assert.Equal(2, music.Change(2));
                 Assert.Null(GameFixture.Field<MediaPlayer>(music, "player"));
+
+                // A sound that doesn't loop stops playing at its end, one second on.
+                MediaPlayer once = new Desktop.DesktopMediaPlayer(game.Game, "music/1-1.wav");
+                once.Looping = false;
+                once.Start();
+                Assert.True(once.IsPlaying);
+                Thread.Sleep(1500);
+                Assert.False(once.IsPlaying);
+                once.Dispose();
             });
         }
 

@@ -34,7 +34,17 @@ namespace EMMA.Tests
                 MessageManager messages = GameFixture.Field<MessageManager>(chat, "messages");
                 Assert.Contains(GameFixture.Field<List<GameElement>>(messages, "children").Cast<DayOfMessages>()
                     .SelectMany(day => GameFixture.Field<List<GameElement>>(day, "children")), element => element is PictureMessageReceived);
-                Assert.Equal("selfies/alep", GameFixture.Field<List<Texture2D>>(game.Game, "background")[0].Name);
+                List<Texture2D> backdrop = GameFixture.Field<List<Texture2D>>(game.Game, "background");
+                Assert.Equal("selfies/alep", backdrop[0].Name);
+
+                // Two more pictures within the fade: a 4:3 one, narrower than the screen, is
+                // cropped inside itself, and once the fade ends only the newest is left.
+                chat.EmitImageReceived("lesbos");
+                Assert.True(backdrop[0].Bounds.Contains(GameFixture.Field<List<Rectangle>>(game.Game, "backgroundSource")[0]));
+                chat.EmitImageReceived("alep");
+                for (int i = 0; i < 60; i++)
+                    game.Step();
+                Assert.Equal("selfies/alep", Assert.Single(GameFixture.Field<List<Texture2D>>(game.Game, "background")).Name);
 
                 // A restart forgets the pictures and clears the backdrop.
                 game.Game.RestartStory();
@@ -97,7 +107,13 @@ namespace EMMA.Tests
                 Assert.False(mapScreen.Visited(4));
 
                 MapScreen.Map map = GameFixture.Field<MapScreen.Map>(mapScreen, "map");
-                Pair<short, PictureGameElement, TextGameElement> here = GameFixture.Field<IList<Pair<short, PictureGameElement, TextGameElement>>>(map, "pointsOfInterest").First(poi => poi.Item1 == 3);
+                IList<Pair<short, PictureGameElement, TextGameElement>> places = GameFixture.Field<IList<Pair<short, PictureGameElement, TextGameElement>>>(map, "pointsOfInterest");
+                Pair<short, PictureGameElement, TextGameElement> here = places.First(poi => poi.Item1 == 3);
+                // Mytilène lies on the border of its tile: its marker stays while the next tile
+                // scrolls out of view and back.
+                game.Gesture(GestureType.FreeDrag, game.Game.Viewport.Center, new Vector2(300, 0));
+                Assert.Contains(here, places);
+                game.Gesture(GestureType.FreeDrag, game.Game.Viewport.Center, new Vector2(-300, 0));
                 game.Tap(here.Item2.Bounds);
                 Assert.True(GameFixture.Field<bool>(mapScreen, "journalOpen"));
                 Assert.Equal("Mytilène", GameFixture.Field<string>(GameFixture.Field<TextGameElement>(mapScreen, "journalTitle"), "text"));

@@ -39,6 +39,13 @@ namespace EMMA.Tests
                 IntroScreen.IntroScreen intro = Assert.IsType<IntroScreen.IntroScreen>(game.Top);
                 Assert.Single(game.Screens);
 
+                // The splash overlay slides and fades out once: an overlay shown after it stays.
+                game.StepUntil(() => GameFixture.Field<object>(game.Game, "desktopScreen") == null, 16);
+                game.Game.DesktopTitle();
+                for (int i = 0; i < 20; i++)
+                    game.Step(50);
+                Assert.IsType<Desktop.TitleDesktopScreen>(GameFixture.Field<object>(game.Game, "desktopScreen"));
+
                 game.StepUntil(() => GameFixture.Field<MessageManager>(intro, "messages")?.Bounds.Height > 200);
                 Assert.Equal(5, game.Game.MusicManager.Current);
 

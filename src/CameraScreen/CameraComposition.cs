@@ -37,7 +37,8 @@ namespace EMMA.CameraScreen
 			GameTime gameTime = new GameTime ();
 			CameraComposition screen = new CameraComposition (game, pictureName);
 			// Calling Save before Initialize marks the composition saved, so LoadContent shows the
-			// layers at full alpha with no fade-in and Update never reads a movement detector.
+			// layers at full alpha with no fade-in and no blur cycle, and Update never reads a
+			// movement detector.
 			screen.Save ();
 			screen.Initialize ();
 			Selfie? selfie = Database.GetDB ().GetSelfie (fullPictureName);
@@ -129,18 +130,18 @@ namespace EMMA.CameraScreen
 						},
 						new LinearInterpolator (0f, 1f, CameraScreen.SlideDuration),
 						CameraScreen.SlideDuration * 2);
+					nextblur ();
 				} else {
 					this.Alpha = 1f;
 					background.Alpha = 1f;
 					foreground.Alpha = 1f;
 				}
-				nextblur ();
 			}
 		}
 
 		/// <summary>
 		/// Each run blends blurDistance.X from its current value to a random target in [0, 4) over
-		/// 500 to 1199 ms, then starts the next run, looping until Save cancels it.
+		/// 500 to 1199 ms, then starts the next run, looping until Save or Dispose cancels it.
 		/// </summary>
 		void nextblur ()
 		{
@@ -157,6 +158,9 @@ namespace EMMA.CameraScreen
 			base.Dispose (disposing);
 			if (movementDetector != null) {
 				movementDetector.Dispose ();
+			}
+			if (blurAnimation != null) {
+				blurAnimation.Cancel ();
 			}
 		}
 

@@ -99,7 +99,7 @@ namespace EMMA.CameraScreen
 						int edge = Configuration.ToRatio (30);
 						Add (new RectangleGameElement (Game, 0, 0, this.bounds.Width - edge, edge, Color.White));
 						Add (new RectangleGameElement (Game, 0, edge, edge, this.bounds.Height - edge, Color.White));
-						Add (new RectangleGameElement (Game, edge, this.bounds.Height - edge, this.bounds.Width, edge, Color.White));
+						Add (new RectangleGameElement (Game, edge, this.bounds.Height - edge, this.bounds.Width - edge, edge, Color.White));
 						Add (new RectangleGameElement (Game, this.bounds.Width - edge, 0, edge, this.bounds.Height - edge, Color.White));
 						return false;
 					}

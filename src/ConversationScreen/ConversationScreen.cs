@@ -132,7 +132,7 @@ namespace EMMA.ConversationScreen
                     db.CleanLang(Configuration.CurrentLanguage);
                 }
 
-                StreamReader reader = new StreamReader(TitleContainer.OpenStream($"Content/ink/prototype-{Configuration.CurrentLanguage}.json"));
+                using StreamReader reader = new StreamReader(TitleContainer.OpenStream($"Content/ink/prototype-{Configuration.CurrentLanguage}.json"));
 
                 this.Story.LoadContent(reader.ReadToEnd());
 
@@ -222,10 +222,9 @@ namespace EMMA.ConversationScreen
             }
 
             // Due callbacks are removed in a second pass because the list cannot be modified while
-            // it is being enumerated. A callback that calls CallInMs during this loop would modify
-            // the list mid-enumeration.
+            // it is being enumerated. The loop runs over a copy, so a callback may call CallInMs.
             IList<Pair<int, VoidVoidDeletage>> toRemove = new List<Pair<int, VoidVoidDeletage> >();
-            foreach(Pair<int, VoidVoidDeletage> p in this.callInMs)
+            foreach(Pair<int, VoidVoidDeletage> p in new List<Pair<int, VoidVoidDeletage> >(this.callInMs))
             {
                 p.Item1 = p.Item1 - gameTime.ElapsedGameTime.Milliseconds;
 

@@ -280,8 +280,9 @@ namespace EMMA.ConversationScreen
             int lastCount = 0;
             if (this.children.Count > 0)
             {
-                // Until a row has filled, every existing child counts as being on the current row.
-                lastCount = (this.onALine > 0) ? this.children.Count % this.onALine : this.children.Count;
+                // Until a row has filled, every existing child counts as being on the current row;
+                // after that, a full last row counts onALine, not zero, so the next emoji wraps.
+                lastCount = (this.onALine > 0) ? (this.children.Count - 1) % this.onALine + 1 : this.children.Count;
                 currentLineWidth = (lastCount +1) * this.children[0].Bounds.Width + lastCount * FooterEmojiChoices.padding.X;
             }
 

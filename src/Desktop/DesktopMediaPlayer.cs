@@ -26,7 +26,8 @@ namespace EMMA.Desktop
 
 		public override bool IsPlaying {
 			get {
-				return playing;
+				// A sound that doesn't loop stops on its own at its end.
+				return playing && song.State != SoundState.Stopped;
 			}
 		}
 
@@ -93,7 +94,7 @@ namespace EMMA.Desktop
 
 		public override void Dispose ()
 		{
-			
+			song.Dispose ();
 		}
 	}
 }

@@ -145,10 +145,10 @@ namespace EMMA.Desktop
             new Animation(Manager.Game, (float value, bool isDone) =>
             {
                 background[2].Move(null, (int)value);
-                // Fires once the wall is done or more than a screen above, and only while sky
-                // alpha is above 0; fadeAndExit sets it to 0, so later frames do not start it
-                // again.
-                if ((isDone || (value < -Manager.Viewport.Height && background[2].Alpha == 1)) && background[0].Alpha > 0)
+                // Fires once the wall is done or more than a screen above, and only while title
+                // alpha is above 0; fadeAndExit sets it to 0 for good, so later frames do not
+                // start it again.
+                if ((isDone || (value < -Manager.Viewport.Height && background[2].Alpha == 1)) && background[3].Alpha > 0)
                     fadeAndExit();
             }, new QuarticInInterpolator(background[2].Location.Y, background[2].Location.Y - background[2].Bottom, animationTime));
         }

@@ -350,19 +350,21 @@ namespace EMMA.Desktop
 
         private void setBackground(String name)
         {
-            // Only one transition runs at a time; a cancelled fade can leave the older layers in
-            // the lists.
+            // Only one transition runs at a time; a cancelled fade drops the older layers, so the
+            // new picture fades in from the newest one.
             if (backgroundTransition != null)
             {
                 backgroundTransition.Cancel();
                 backgroundTransition = null;
+                background.RemoveRange(1, background.Count - 1);
+                backgroundSource.RemoveRange(1, backgroundSource.Count - 1);
             }
             Texture2D texture = Utils.GetPicture(this, name, null);
             Rectangle source = Utils.GetSourceFor(name, this);
             Rectangle viewport;
             // Crops the middle of the picture to the screen's aspect ratio. A 1000x800 picture on
-            // a 1920x1080 screen gives 1422x800, offset by (-211, 0).
-            if (source.Width > source.Height)
+            // a 1920x1080 screen gives 1000x562, offset by (0, 119).
+            if (source.Width * GraphicsDevice.Viewport.Height > source.Height * GraphicsDevice.Viewport.Width)
                 viewport = new Rectangle(Point.Zero, new Point(source.Height * GraphicsDevice.Viewport.Width / GraphicsDevice.Viewport.Height, source.Height));
             else
                 viewport = new Rectangle(Point.Zero, new Point(source.Width, source.Width * GraphicsDevice.Viewport.Height / GraphicsDevice.Viewport.Width));

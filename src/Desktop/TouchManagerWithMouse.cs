@@ -66,10 +66,10 @@ namespace EMMA.Desktop
                     new TouchLocation(0, IsTouchDown ? TouchLocationState.Moved : TouchLocationState.Released, mousePosition.ToVector2())
                 });
 
-            // Movement while held is a FreeDrag; movement in the frame the button is released ends
-            // the drag with DragComplete.
+            // Movement while held is a FreeDrag; the frame the button is released, moved or not,
+            // ends the drag with DragComplete.
             Point d = mousePosition - oldMousePosition;
-            if(d.X != 0 || d.Y != 0)
+            if(d.X != 0 || d.Y != 0 || !IsTouchDown)
             {
                 if (IsTouchDown && WasTouchDown)
                 {

@@ -334,8 +334,10 @@ namespace EMMA.IntroScreen
             {
                 nextScreen.Initialize(Manager);
                 nextScreen.LoadContent();
-                skipButton = new SkipButton(Manager.Game);
-                skipButton.Initialize();
+                // Set only once initialized, so Draw on the game thread never meets a bare button.
+                SkipButton button = new SkipButton(Manager.Game);
+                button.Initialize();
+                skipButton = button;
                 // canSkipToNext is set only after nextScreen and skipButton are ready, and
                 // HandleInputs waits for it before handing over.
                 canSkip = true;
@@ -396,7 +398,7 @@ namespace EMMA.IntroScreen
                 this.story = new StoryManager(this.Manager.Game);
             try
             {
-                System.IO.StreamReader file = new System.IO.StreamReader(
+                using System.IO.StreamReader file = new System.IO.StreamReader(
                     Microsoft.Xna.Framework.TitleContainer.OpenStream(string.Format(
                         "Content/ink/intro{0}-{1}.json",
                         id,

@@ -411,9 +411,9 @@ namespace EMMA.MapScreen
 						// places, which stay loaded.
 						if (pair.Item1 > 0)
 						{
-							// A place is removed with a tile when its marker overlaps the tile's
-							// bounds, so a marker on a tile border goes with either neighbour.
-							if (loadedTiles[id].Bounds.Intersects(pair.Item2.Bounds))
+							// A place is removed with its own tile, the one that loaded it, even
+							// when its marker overlaps a neighbour.
+							if (MapData.Get(pair.Item1).Item1 == id)
 							{
 								children.Remove(pair.Item2);
 								children.Remove(pair.Item3);
@@ -580,11 +580,11 @@ namespace EMMA.MapScreen
 					{
 						poi.Item3.Move(
 							poi.Item2.Location.X,
-							poi.Item2.Location.Y - (poi.Item2.Bounds.Height / 2) - (int)MathHelper.LerpPrecise(
+							poi.Item2.Location.Y - (poi.Item2.Bounds.Height / 2) - Configuration.ToRatio((int)MathHelper.LerpPrecise(
 								10,
 								20,
 								scale / zoomLimits.Y
-							)
+							))
 						);
 						if (here != null && poi.Item1 == parent.Path.Last())
 						{
@@ -708,9 +708,8 @@ namespace EMMA.MapScreen
 				float change =
 					Vector2.Distance(gesturePinch.Position - gesturePinch.Delta, gesturePinch.Position2 - gesturePinch.Delta2) -
 					Vector2.Distance(gesturePinch.Position, gesturePinch.Position2);
-				// Stores only the sign of the change; a zero change gives NaN, which the cast
-				// turns into an undefined value.
-				lastPinchDir = (short)(change / Math.Abs(change));
+				// Stores only the sign of the change; a zero change gives 0, so no zoom.
+				lastPinchDir = (short)Math.Sign(change);
 				return;
 			}
 			// select
