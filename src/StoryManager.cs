@@ -110,7 +110,7 @@ namespace EMMA
         {
             if (nextMessage != null)
             {
-                updateRunninWhenNextMessage(gameTime, messages);
+                updateRunningWhenNextMessage(gameTime, messages);
                 return;
             }
 
@@ -128,7 +128,7 @@ namespace EMMA
             }
         }
 
-        protected virtual void updateRunninWhenNextMessage(GameTime gameTime, IMessageManager messages)
+        protected virtual void updateRunningWhenNextMessage(GameTime gameTime, IMessageManager messages)
         {
             timeBeforeNextMessage -= gameTime.ElapsedGameTime.TotalMilliseconds;
             if (timeBeforeNextMessage <= 0)

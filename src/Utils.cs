@@ -19,7 +19,7 @@ namespace EMMA
         NotLoaded, Loaded, Running, Waiting, Done
     }
 
-    delegate void VoidVoidDeletage();
+    delegate void VoidVoidDelegate();
 
     delegate void VoidTexture2DDelegate(Texture2D texture);
 

@@ -57,9 +57,9 @@ namespace EMMA.ConversationScreen
             // of this screen.
             this.dismissNotifications();
 
-            this.whenLoseFocus = new List<VoidVoidDeletage>();
-            this.whenGainFocus = new List<VoidVoidDeletage>();
-            this.callInMs = new List<Pair<int, VoidVoidDeletage>>();
+            this.whenLoseFocus = new List<VoidVoidDelegate>();
+            this.whenGainFocus = new List<VoidVoidDelegate>();
+            this.callInMs = new List<Pair<int, VoidVoidDelegate>>();
         }
 
         /// <summary>
@@ -223,8 +223,8 @@ namespace EMMA.ConversationScreen
 
             // Due callbacks are removed in a second pass because the list cannot be modified while
             // it is being enumerated. The loop runs over a copy, so a callback may call CallInMs.
-            IList<Pair<int, VoidVoidDeletage>> toRemove = new List<Pair<int, VoidVoidDeletage> >();
-            foreach(Pair<int, VoidVoidDeletage> p in new List<Pair<int, VoidVoidDeletage> >(this.callInMs))
+            IList<Pair<int, VoidVoidDelegate>> toRemove = new List<Pair<int, VoidVoidDelegate> >();
+            foreach(Pair<int, VoidVoidDelegate> p in new List<Pair<int, VoidVoidDelegate> >(this.callInMs))
             {
                 p.Item1 = p.Item1 - gameTime.ElapsedGameTime.Milliseconds;
 
@@ -235,7 +235,7 @@ namespace EMMA.ConversationScreen
                 }
             }
 
-            foreach(Pair<int, VoidVoidDeletage> p in toRemove)
+            foreach(Pair<int, VoidVoidDelegate> p in toRemove)
             {
                 this.callInMs.Remove(p);
             }
@@ -425,15 +425,15 @@ namespace EMMA.ConversationScreen
                 // three-day reminder is always queued.
                 if (lastState == StoryState.Running && nnf != null && nnf.Value.Time >= 200)
                 {
-                    this.queueNofication(Utils.NotificationIDs[0], TextMessage.SanitizeText(nnf.Value.Content), Math.Max(nnf.Value.Time, 0));
+                    this.queueNotification(Utils.NotificationIDs[0], TextMessage.SanitizeText(nnf.Value.Content), Math.Max(nnf.Value.Time, 0));
                 }
             }
             else if (Configuration.Time == Configuration.SpeedType.Quick)
             {
-                this.queueNofication(Utils.NotificationIDs[0], Constants.Get("default-needs-you-message"), 1000 * 60 * 60 * 24); // one day
+                this.queueNotification(Utils.NotificationIDs[0], Constants.Get("default-needs-you-message"), 1000 * 60 * 60 * 24); // one day
             }
 
-            this.queueNofication(Utils.NotificationIDs[1], Constants.Get("default-needs-you-message"), 1000 * 60 * 60 * 24 * 3); // three days
+            this.queueNotification(Utils.NotificationIDs[1], Constants.Get("default-needs-you-message"), 1000 * 60 * 60 * 24 * 3); // three days
         }
         public override void ToForeground()
         {
@@ -458,13 +458,13 @@ namespace EMMA.ConversationScreen
             this.pauseFor += n;
         }
 
-        protected abstract void queueNofication(int id, string text, long inMs);
+        protected abstract void queueNotification(int id, string text, long inMs);
 
         protected abstract void dismissNotifications();
 
         public override void LoseFocus()
         {
-            foreach (VoidVoidDeletage del in this.whenLoseFocus)
+            foreach (VoidVoidDelegate del in this.whenLoseFocus)
             {
                 del();
             }
@@ -472,13 +472,13 @@ namespace EMMA.ConversationScreen
 
         public override void GainFocus()
         {
-            foreach (VoidVoidDeletage del in this.whenGainFocus)
+            foreach (VoidVoidDelegate del in this.whenGainFocus)
             {
                 del();
             }
         }
 
-        public void AddFocusHandler(VoidVoidDeletage lose = null, VoidVoidDeletage gain = null)
+        public void AddFocusHandler(VoidVoidDelegate lose = null, VoidVoidDelegate gain = null)
         {
             if (lose != null) this.whenLoseFocus.Add(lose);
             if (gain != null) this.whenGainFocus.Add(gain);
@@ -488,15 +488,15 @@ namespace EMMA.ConversationScreen
         /// Handlers are matched by delegate equality. Removing one that is not registered does
         /// nothing.
         /// </summary>
-        public void RemoveFocusHandler(VoidVoidDeletage lose = null, VoidVoidDeletage gain = null)
+        public void RemoveFocusHandler(VoidVoidDelegate lose = null, VoidVoidDelegate gain = null)
         {
             if (lose != null && this.whenLoseFocus.Contains(lose)) this.whenLoseFocus.Remove(lose);
             if (gain != null && this.whenGainFocus.Contains(gain)) this.whenGainFocus.Remove(gain);
         }
 
-        public void CallInMs(int ms, VoidVoidDeletage del)
+        public void CallInMs(int ms, VoidVoidDelegate del)
         {
-            this.callInMs.Add(new Pair<int, VoidVoidDeletage>(ms, del));
+            this.callInMs.Add(new Pair<int, VoidVoidDelegate>(ms, del));
         }
 
         /// <summary>
@@ -529,9 +529,9 @@ namespace EMMA.ConversationScreen
             this.header.MakeMapButtonGlow();
         }
 
-        private IList<VoidVoidDeletage> whenLoseFocus;
-        private IList<VoidVoidDeletage> whenGainFocus;
-        private IList<Pair<int, VoidVoidDeletage>> callInMs;
+        private IList<VoidVoidDelegate> whenLoseFocus;
+        private IList<VoidVoidDelegate> whenGainFocus;
+        private IList<Pair<int, VoidVoidDelegate>> callInMs;
 
         private Header          header;
         private MessageManager  messages;

@@ -7,7 +7,7 @@ namespace EMMA.ConversationScreen
     {
         public NoNotificationConversationScreen() : base() { }
 
-        protected override void queueNofication(int id, string text, long inMs)
+        protected override void queueNotification(int id, string text, long inMs)
         {
             // NOOP
         }
