@@ -35,21 +35,21 @@ namespace EMMA.CameraScreen
 		public static Texture2D GetFromDatabase (Game game, string pictureName, string fullPictureName)
 		{
 			GameTime gameTime = new GameTime ();
-			CameraComposition screen = new CameraComposition (game, pictureName);
+			CameraComposition composition = new CameraComposition (game, pictureName);
 			// Calling Save before Initialize marks the composition saved, so LoadContent shows the
 			// layers at full alpha with no fade-in and no blur cycle, and Update never reads a
 			// movement detector.
-			screen.Save ();
-			screen.Initialize ();
+			composition.Save ();
+			composition.Initialize ();
 			Selfie? selfie = Database.GetDB ().GetSelfie (fullPictureName);
 			if (selfie != null) {
-				screen.rotation = selfie.Value.Rotation;
-				screen.translation = selfie.Value.Translation;
+				composition.rotation = selfie.Value.Rotation;
+				composition.translation = selfie.Value.Translation;
 				// The saved rotation only reaches the layers through updateLayers, because Update
 				// leaves rotation alone once IsSaved is set.
-				screen.updateLayers ();
-				screen.blurDistance = selfie.Value.Blur;
-				screen.Update (gameTime, Point.Zero);
+				composition.updateLayers ();
+				composition.blurDistance = selfie.Value.Blur;
+				composition.Update (gameTime, Point.Zero);
 			}
 			// The caller owns the returned render target; it is sized to the viewport, not to the
 			// picture.
@@ -57,13 +57,13 @@ namespace EMMA.CameraScreen
 			game.GraphicsDevice.SetRenderTarget (render as RenderTarget2D);
 			SpriteBatch spriteBatch = new SpriteBatch (game.GraphicsDevice);
 			(game as TheGame).ScreenManager.BeginSpriteBatch (spriteBatch);
-			screen.Draw (gameTime, spriteBatch);
+			composition.Draw (gameTime, spriteBatch);
 			(game as TheGame).ScreenManager.EndSpriteBatch (spriteBatch);
 			// Switches back to the back buffer so later drawing doesn't land in the returned
 			// texture.
 			game.GraphicsDevice.SetRenderTargets (null);
 			spriteBatch.Dispose ();
-			screen.UnloadContent ();
+			composition.UnloadContent ();
 			return render;
 		}
 
@@ -110,8 +110,8 @@ namespace EMMA.CameraScreen
 				background.Initialize ();
 				background.Alpha = 0f;
 				Add (background);
-				Texture2D backgroundTexture = Game.Content.Load<Texture2D> (string.Format ("selfies/fg/{0}", names [0]));
-				foreground = new SelfiePictureGameElement (Game, backgroundTexture,
+				Texture2D foregroundTexture = Game.Content.Load<Texture2D> (string.Format ("selfies/fg/{0}", names [0]));
+				foreground = new SelfiePictureGameElement (Game, foregroundTexture,
 					halfSize, new Point (theGame.Viewport.Width, -1), center);
 				foreground.Initialize ();
 				foreground.Alpha = 0f;

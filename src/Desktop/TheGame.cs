@@ -35,9 +35,9 @@ namespace EMMA.Desktop
         List<Rectangle> backgroundSource = new List<Rectangle>();
         float backgroundAlpha = 1;
 
-        DepthStencilState s1, s2;
-        BlendState bs;
-        AlphaTestEffect a;
+        DepthStencilState maskStencilState, maskedStencilState;
+        BlendState maskBlendState;
+        AlphaTestEffect maskEffect;
         Rectangle[] maskDestinations;
 
         private Animation backgroundTransition;
@@ -115,7 +115,7 @@ namespace EMMA.Desktop
 			phoneRenderTarget = new RenderTarget2D(GraphicsDevice, phoneRectangle.Width, phoneRectangle.Height, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8);
 
             // Mask state: every drawn pixel that passes the alpha test writes 0 into the stencil.
-            s1 = new DepthStencilState
+            maskStencilState = new DepthStencilState
             {
                 StencilEnable = true,
                 StencilFunction = CompareFunction.Always,
@@ -126,7 +126,7 @@ namespace EMMA.Desktop
 
             // Draw state: only pixels whose stencil is at least 1 pass, so areas the masks wrote 0
             // into stay hidden.
-            s2 = new DepthStencilState
+            maskedStencilState = new DepthStencilState
             {
                 DepthBufferEnable = false,
                 StencilEnable = true,
@@ -136,14 +136,14 @@ namespace EMMA.Desktop
             };
 
             // Masks write no colour, only stencil.
-            bs = new BlendState
+            maskBlendState = new BlendState
             {
                 ColorWriteChannels = ColorWriteChannels.None
             };
 
             // Alpha-tested effect so transparent mask pixels are discarded and leave the stencil
             // at 1; the projection maps back-buffer pixels.
-            a = new AlphaTestEffect(GraphicsDevice)
+            maskEffect = new AlphaTestEffect(GraphicsDevice)
             {
                 Projection = Matrix.CreateOrthographicOffCenter(GraphicsDevice.Viewport.Bounds.Left, GraphicsDevice.Viewport.Bounds.Right, GraphicsDevice.Viewport.Bounds.Bottom, GraphicsDevice.Viewport.Bounds.Top, 0f, 1f)
             };
@@ -320,9 +320,9 @@ namespace EMMA.Desktop
         public void BeginSpriteBatch(SpriteBatch batch, bool isMask)
         {
             if (isMask)
-                spritebatch.Begin(SpriteSortMode.Deferred, bs, null, s1, null, a);
+                spritebatch.Begin(SpriteSortMode.Deferred, maskBlendState, null, maskStencilState, null, maskEffect);
             else
-                spritebatch.Begin(SpriteSortMode.Deferred, null, null, s2, null, null);
+                spritebatch.Begin(SpriteSortMode.Deferred, null, null, maskedStencilState, null, null);
         }
 
         private MouseState mouseState;

@@ -72,10 +72,10 @@ namespace EMMA.IntroScreen
                 story = new StoryManager(this.Manager.Game);
                 
                 // Skip button
-                String cancelButtonPressed = Constants.Get("intro-skip-desktop");
+                String skipText = Constants.Get("intro-skip-desktop");
                 skip = new TextGameElement(
                     Manager.Game,
-                    cancelButtonPressed,
+                    skipText,
                     new Point(Manager.Viewport.Width / 2, Configuration.ToRatio(30)),
                     Color.White,
                     new Vector2(0.5f, 0f),
@@ -94,7 +94,7 @@ namespace EMMA.IntroScreen
 
         private void createGradientTexture()
         {
-            Effect credits_shader = Utils.LoadEffect(
+            Effect creditsShader = Utils.LoadEffect(
                 Manager.Game.Content,
                 "shaders/credits"
             );
@@ -108,12 +108,12 @@ namespace EMMA.IntroScreen
                 Manager.Viewport.Height
             );
 
-            credits_shader = Utils.SetEffectParameter(
-                credits_shader,
+            creditsShader = Utils.SetEffectParameter(
+                creditsShader,
                 "TextureSize", gradientTexture.Bounds.Size.ToVector2()
             );
-            credits_shader = Utils.SetEffectParameter(
-                credits_shader,
+            creditsShader = Utils.SetEffectParameter(
+                creditsShader,
                 "GlobalAlpha",
                 1f
             );
@@ -127,18 +127,18 @@ namespace EMMA.IntroScreen
                 SpriteSortMode.Immediate,
                 BlendState.AlphaBlend,
                 null, null, null,
-                credits_shader
+                creditsShader
             );
             
             // These parameters are set after Begin, which works only because Immediate sort mode
             // applies the effect at each Draw.
-            credits_shader = Utils.SetEffectParameter(
-                credits_shader,
+            creditsShader = Utils.SetEffectParameter(
+                creditsShader,
                 "TopLimits",
                 new Vector2(0, gradientTexture.Height)
             );
-            credits_shader = Utils.SetEffectParameter(
-                credits_shader,
+            creditsShader = Utils.SetEffectParameter(
+                creditsShader,
                 "BottomLimits",
                 new Vector2(gradientTexture.Height, gradientTexture.Height)
             );

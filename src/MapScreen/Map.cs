@@ -460,28 +460,28 @@ namespace EMMA.MapScreen
 		private void centerOn(Point point, bool animate = false)
 		{
 			center = point;
-			var wid = viewport.Width / 2;
-			var hei = viewport.Height / 2;
+			var halfWidth = viewport.Width / 2;
+			var halfHeight = viewport.Height / 2;
 			var xBounds = totalSize.X - viewport.Width;
 			var yBounds = totalSize.Y - viewport.Height;
 			// subtract a little to tell you that you can't go any lower
 			var deadZone = atScale(Configuration.ToRatio(Map.deadZone));
 			var newPoint = new Point(
-				MathHelper.Clamp(wid - point.X, -xBounds, 0),
-				MathHelper.Clamp(hei - point.Y, -yBounds, -deadZone)
+				MathHelper.Clamp(halfWidth - point.X, -xBounds, 0),
+				MathHelper.Clamp(halfHeight - point.Y, -yBounds, -deadZone)
 			);
 			var loc = location;
 			Move(
 				viewport.Left + newPoint.X,
 				viewport.Top + newPoint.Y
 			);
-			var m = inTilePos(new Point(viewport.Left, viewport.Top));
-			var M = inTilePos(new Point(viewport.Right, viewport.Bottom));
+			var topLeftTile = inTilePos(new Point(viewport.Left, viewport.Top));
+			var bottomRightTile = inTilePos(new Point(viewport.Right, viewport.Bottom));
 			var ids = new List<short>();
 			// Tiles are numbered row by row, so with 5 columns, row 1 column 2 is id 7.
-			for (short r = (short)m.Y; r <= M.Y; r++)
+			for (short r = (short)topLeftTile.Y; r <= bottomRightTile.Y; r++)
 			{
-				for (short c = (short)m.X; c <= M.X; c++)
+				for (short c = (short)topLeftTile.X; c <= bottomRightTile.X; c++)
 				{
 					ids.Add((short)((r * nTiles.X) + c));
 				}
