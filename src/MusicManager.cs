@@ -4,8 +4,8 @@ using Microsoft.Xna.Framework.Content;
 namespace EMMA
 {
     /// <summary>
-    /// Plays the music tracks "music/{id}-{part}" in a loop, one at a time. Change(-1) stops,
-    /// Change(-2) moves the current track on to its next part; nothing plays while
+    /// Plays the music tracks "music/{id}-{part}" in a loop, one at a time. Change(Stop) stops,
+    /// Change(Evolve) moves the current track on to its next part; nothing plays while
     /// Configuration.Music is off, but the track asked for is remembered.
     /// </summary>
     class MusicManager

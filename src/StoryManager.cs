@@ -299,13 +299,13 @@ namespace EMMA
         {
             if(match.Groups[2].Value == Utils.MusicStopCmd)
             {
-                // -1 and -2 are sentinels passed to MusicManager.Change, meaning stop and evolve;
-                // any other value is parsed as a track id and throws if it is not numeric.
-                nextMusic = -1;
+                // Stop and evolve are the sentinels that MusicManager.Change takes; any other
+                // value is parsed as a track id and throws if it is not numeric.
+                nextMusic = MusicManager.Stop;
             }
             else if(match.Groups[2].Value == Utils.MusicEvolveCmd)
             {
-                nextMusic = -2;
+                nextMusic = MusicManager.Evolve;
             }
             else
             {

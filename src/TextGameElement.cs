@@ -23,7 +23,7 @@ namespace EMMA
             this.text = text;
             this.color = color;
             this.font = font ?? (game as TheGame).MainFont;
-            this.scale = Utils.GetFontScale(fontSize ?? Configuration.GetFontSize("message"));
+            this.scale = Utils.GetFontScale(fontSize ?? Configuration.GetFontSize(Constants.Fonts.Message));
             location = position;
             Anchor = anchor;
             layout();

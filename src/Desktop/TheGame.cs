@@ -231,7 +231,7 @@ namespace EMMA.Desktop
         {
             var db = Database.GetDB();
             // Set current time
-            db.SetConfiguration("current-time", (4).ToString());
+            db.SetConfiguration("current-time", ((int)Configuration.SpeedType.Quick).ToString());
             // Restores the last downloaded selfie as the backdrop, or clears it when there is
             // none.
             Selfie? wallpaper = db.GetLastDownloadedSelfie();

@@ -374,7 +374,7 @@ namespace EMMA.IntroScreen
                     loadPart(steps[idx].Item1);
                     if (steps[idx].Item1 == 2)
                     {
-                        (this.Manager.Game as TheGame).UpdateMusic(-2);
+                        (this.Manager.Game as TheGame).UpdateMusic(MusicManager.Evolve);
                     }
                     this.messages = new MessageManager(this.Manager.Game, steps[idx].Item2);
                     this.messages.Initialize();
@@ -457,7 +457,7 @@ namespace EMMA.IntroScreen
                         // running.
                         skipButton._Dispose();
                         skipButton = null;
-                        (this.Manager.Game as TheGame).UpdateMusic(-1);
+                        (this.Manager.Game as TheGame).UpdateMusic(MusicManager.Stop);
                         Manager.AddScreen(nextScreen, this, false);
                         nextScreen.Start();
                         // One update with an empty GameTime lays out the next screen before this
