@@ -28,16 +28,11 @@ namespace EMMA
         private const string configurationDBName = "cn", saveDBName = "sv", messageDBName = "m", choiceDBName = "c",
             selfieDBName = "s", pathDBName = "p";
         private string configurationDBPath, messageDBPath, saveDBPath, choiceDBPath, selfieDBPath, pathDBPath;
-        private JObject o;
         private static Database instance;
         private Tuple<string, JToken, string> messageCache;
 
         private Database()
         {
-            o = new JObject();
-            folderDBPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            // This assignment replaces the Personal folder path from the line above, so only the
-            // ApplicationData location is used.
             folderDBPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "BmmL");
             if (!Directory.Exists(folderDBPath))
                 Directory.CreateDirectory(folderDBPath);
@@ -365,7 +360,7 @@ namespace EMMA
         {
             // Keyed by path, so ToDictionary would throw on duplicate paths. AddChoice never adds
             // a second entry for a path, so this holds for entries it writes.
-            return ((IEnumerable<JToken>)choiceDB).ToDictionary(_c => (string)_c[2], _c => new Tuple<int, int>((int)_c[0], (int)_c[1]));
+            return choiceDB.ToDictionary(_c => (string)_c[2], _c => new Tuple<int, int>((int)_c[0], (int)_c[1]));
         }
 
         public void AddChoice(int choice, string path)

@@ -100,7 +100,7 @@ namespace EMMA
                        uint.Parse(x.Value[1].ToString()),
                        uint.Parse(x.Value[2].ToString())
                    )
-               )).ToDictionary((KeyValuePair<short, Tuple<short, uint, uint>> pair) => pair.Key, (KeyValuePair<short, Tuple<short, uint, uint>> pair) => pair.Value);
+               )).ToDictionary(pair => pair.Key, pair => pair.Value);
         }
 
         void dispose()
@@ -124,7 +124,7 @@ namespace EMMA
                 instance = new MapData();
 
             // Filters points whose first tuple item equals id, not by the dictionary key.
-            return instance.points.Where((KeyValuePair<short, Tuple<short, uint, uint>> point, int index) => point.Value.Item1 == id);
+            return instance.points.Where(point => point.Value.Item1 == id);
         }
 
         public static Tuple<short, uint, uint> Get(short id)

@@ -27,7 +27,6 @@ namespace EMMA
 
         protected int? nextMusic = null;
 
-        Database db;
         public Story Story { get; internal set; }
 
         public string[] currentChoices = null;
@@ -41,7 +40,6 @@ namespace EMMA
 
         public StoryManager(Game game) : base(game)
         {
-            db = Database.GetDB();
             State = StoryState.NotLoaded;
             isInWait = false;
 
@@ -79,8 +77,7 @@ namespace EMMA
 
         protected virtual Message AddMessage(IMessageManager messages, int id = 0, int y = 0)
         {
-            Message message = null;
-            message = messages.Add(id, nextMessage, time, y, true);
+            Message message = messages.Add(id, nextMessage, time, y, true);
 
             addToCharCount(MessageManager.CleanMessageContent(nextMessage).Length);
             lastDirection = Utils.WhatDirIsThis(nextMessage);
@@ -378,10 +375,8 @@ namespace EMMA
             }
 
            string previousState = Story.state.ToJson();
-            string toReturn = null;
-
             Story.ChooseChoiceIndex(choiceIndex);
-            toReturn = Story.Continue();
+            string toReturn = Story.Continue();
             Story.state.LoadJson(previousState);
 
             currentChoices[choiceIndex] = toReturn;

@@ -236,7 +236,7 @@ namespace EMMA
             // At 60% of 1080p or smaller, only Small switches to the half-size fonts; at larger
             // heights, only Large switches to the twice-size fonts. The resulting prefix selects
             // among the precompiled font assets.
-            if ((float)backBufferHeight / 1080f <= 0.6f)
+            if (backBufferHeight / 1080f <= 0.6f)
             {
                 if(Configuration.FontSize == Configuration.FontSizes.Small)
                 {

@@ -53,8 +53,8 @@ namespace EMMA.CameraScreen
 			}
 			// The caller owns the returned render target; it is sized to the viewport, not to the
 			// picture.
-			Texture2D render = new RenderTarget2D (game.GraphicsDevice, (game as TheGame).Viewport.Width, (game as TheGame).Viewport.Height);
-			game.GraphicsDevice.SetRenderTarget (render as RenderTarget2D);
+			RenderTarget2D render = new RenderTarget2D (game.GraphicsDevice, (game as TheGame).Viewport.Width, (game as TheGame).Viewport.Height);
+			game.GraphicsDevice.SetRenderTarget (render);
 			SpriteBatch spriteBatch = new SpriteBatch (game.GraphicsDevice);
 			(game as TheGame).ScreenManager.BeginSpriteBatch (spriteBatch);
 			composition.Draw (gameTime, spriteBatch);

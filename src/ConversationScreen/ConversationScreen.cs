@@ -239,8 +239,6 @@ namespace EMMA.ConversationScreen
             {
                 this.callInMs.Remove(p);
             }
-            toRemove.Clear();
-            toRemove = null;
 
             // Update basic elements
             this.header.Update(gameTime);

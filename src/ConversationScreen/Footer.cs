@@ -62,7 +62,7 @@ namespace EMMA.ConversationScreen
 
         public void AddChoices(string[] choices)
         {
-            active = choices.Length > 0 && choices.All(choice => emojiOnly.IsMatch(choice)) ? (FooterChoices)emojiChoices : textChoices;
+            active = choices.Length > 0 && choices.All(choice => emojiOnly.IsMatch(choice)) ? emojiChoices : textChoices;
             for (int i = 0; i < choices.Length; i++)
                 active.AddChoice(TextMessage.SanitizeText(choices[i]), i);
         }

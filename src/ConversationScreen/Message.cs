@@ -238,7 +238,7 @@ namespace EMMA.ConversationScreen
             int padding = Configuration.ToRatio(24);
             Resize(Math.Min(bounds.Width, Math.Max(messageType.Bounds.Width, timeSize.X) + padding * 2), bounds.Height + timeSize.Y);
             messageDirection = direction == Direction.Sent
-                ? (MessageDirection)new MessageSent(this, containerWidth, yPos)
+                ? new MessageSent(this, containerWidth, yPos)
                 : new MessageReceived(this, yPos);
         }
 
@@ -266,7 +266,7 @@ namespace EMMA.ConversationScreen
             padding = Configuration.ToRatio(12);
             Resize(null, (bounds.Width - padding * 2) * picture.Height / Math.Max(picture.Width, 1) + padding * 2);
             messageDirection = direction == Direction.Sent
-                ? (MessageDirection)new MessageSent(this, containerWidth, yPos)
+                ? new MessageSent(this, containerWidth, yPos)
                 : new MessageReceived(this, yPos);
         }
 

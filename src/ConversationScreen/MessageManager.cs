@@ -153,7 +153,7 @@ namespace EMMA.ConversationScreen
             Match match;
             if (screen == null)
                 message = direction == Message.Direction.Sent
-                    ? (Message)new IntroScreen.MajdMessage(Game, clean, day.NextY, width)
+                    ? new IntroScreen.MajdMessage(Game, clean, day.NextY, width)
                     : new IntroScreen.NourMessage(Game, clean, day.NextY, width);
             else if ((match = Utils.StatusCmdCheck.Match(clean)).Success)
             {
@@ -162,7 +162,7 @@ namespace EMMA.ConversationScreen
             }
             else if ((match = Utils.PictureCmdCheck.Match(clean)).Success)
                 message = direction == Message.Direction.Sent
-                    ? (Message)new PictureMessageSent(Game, match.Groups[2].Value, width, day.NextY)
+                    ? new PictureMessageSent(Game, match.Groups[2].Value, width, day.NextY)
                     : new PictureMessageReceived(Game, match.Groups[2].Value, width, day.NextY);
             else if ((match = Utils.VocalCmdCheck.Match(clean)).Success)
                 message = new VocalMessage(Game, match.Groups[2].Value, width, day.NextY, screen);

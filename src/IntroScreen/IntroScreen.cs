@@ -191,7 +191,7 @@ namespace EMMA.IntroScreen
                 container.Add(new CenteredWrappedTextGameElement(
                     Manager.Game,
                     Constants.Get("intro-distribution").ToUpper(),
-                    new Point((int)((container.Bounds.Width - pictureSize.X) / 2), (int)(container.Bounds.Height * 0.21f)),
+                    new Point((container.Bounds.Width - pictureSize.X) / 2, (int)(container.Bounds.Height * 0.21f)),
                     pictureSize.X,
                     Color.White,
                     new Vector2(0f, 0.5f)
@@ -200,7 +200,7 @@ namespace EMMA.IntroScreen
                 container.Add(new CenteredWrappedTextGameElement(
                     Manager.Game,
                     Constants.Get("intro-cnc").ToUpper(),
-                    new Point((int)((container.Bounds.Width - pictureSize.X) / 2), (int)(container.Bounds.Height * 0.55f)),
+                    new Point((container.Bounds.Width - pictureSize.X) / 2, (int)(container.Bounds.Height * 0.55f)),
                     pictureSize.X,
                     Color.White,
                     new Vector2(0f, 0.5f)

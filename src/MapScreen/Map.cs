@@ -440,8 +440,8 @@ namespace EMMA.MapScreen
 			centerOn(
 				tile.Item1,
 				new Vector2(
-					(float)tile.Item2,
-					(float)tile.Item3
+					tile.Item2,
+					tile.Item3
 				).ToPoint(),
 				animate
 			);
@@ -494,7 +494,7 @@ namespace EMMA.MapScreen
 			}
 			// Drops ids past the last tile, which the loop can produce when the viewport reaches
 			// the bottom or right edge.
-			foreach (var id in ids.Where((x, a) => x < nTiles.X * nTiles.Y))
+			foreach (var id in ids.Where(x => x < nTiles.X * nTiles.Y))
 			{
 				// load new ones
 				loadAndAddTileIfNeeded(id);
