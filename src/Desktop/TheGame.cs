@@ -315,14 +315,15 @@ namespace EMMA.Desktop
         }
 
         /// <summary>
-        /// Starts the batch passed in by the field, so callers must pass this game's batch.
+        /// Begins the batch either for the masks, which write only the stencil, or for drawing
+        /// through them.
         /// </summary>
         public void BeginSpriteBatch(SpriteBatch batch, bool isMask)
         {
             if (isMask)
-                spritebatch.Begin(SpriteSortMode.Deferred, maskBlendState, null, maskStencilState, null, maskEffect);
+                batch.Begin(SpriteSortMode.Deferred, maskBlendState, null, maskStencilState, null, maskEffect);
             else
-                spritebatch.Begin(SpriteSortMode.Deferred, null, null, maskedStencilState, null, null);
+                batch.Begin(SpriteSortMode.Deferred, null, null, maskedStencilState, null, null);
         }
 
         private MouseState mouseState;
