@@ -73,8 +73,8 @@ namespace EMMA
         public static Color MajdColor = Color.White;
 
         /// <summary>
-        /// Four combinations covering no flip, horizontal, both and vertical, presumably indexed
-        /// alongside MessageMasks; keep the order if indices are stored elsewhere.
+        /// The flip of a corner mask for each corner, in the order top-left, top-right,
+        /// bottom-right, bottom-left.
         /// </summary>
         public static SpriteEffects[] MaskEffects = {SpriteEffects.None, SpriteEffects.FlipHorizontally,
             SpriteEffects.FlipHorizontally | SpriteEffects.FlipVertically, SpriteEffects.FlipVertically};

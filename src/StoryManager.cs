@@ -338,8 +338,8 @@ namespace EMMA
         {
             if (isFromChoice)
             {
-                // A line reached from a choice is prefixed as sent by Majd, which appears to be
-                // the speaker syntax that the direction detection reads.
+                // A line reached from a choice is prefixed as sent by Majd, in the speaker syntax
+                // that Utils.WhatDirIsThis reads.
                 nextMessage = string.Format("Majd = {0}", nextMessage);
             }
 

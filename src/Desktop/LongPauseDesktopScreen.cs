@@ -6,8 +6,8 @@ using Microsoft.Xna.Framework.Input;
 namespace EMMA.Desktop
 {
 	/// <summary>
-	/// The desktop view of a long pause: it follows the phone screen's clock and alpha and draws
-	/// nothing of its own.
+	/// The desktop view of a long pause: the date and time over black, following the phone
+	/// screen's clock and alpha.
 	/// </summary>
 	class LongPauseDesktopScreen : Screen, DesktopScreen
 	{

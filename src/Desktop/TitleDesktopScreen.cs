@@ -30,8 +30,8 @@ namespace EMMA.Desktop
             bg = new SelfiePictureGameElement(Manager.Game, "selfies/lesbos", Manager.Game.GraphicsDevice.Viewport.Bounds.Center, Manager.Game.GraphicsDevice.Viewport.Bounds.Size, new Vector2(0.5f));
             bg.Initialize();
 
-            // Title texture is picked per language; the -1 height presumably lets the element keep
-            // the picture's aspect ratio.
+            // Title texture is picked per language; the -1 height keeps the picture's aspect
+            // ratio.
             title = new PictureGameElement(Manager.Game, string.Format("desktop/txt-{0}", Configuration.CurrentLanguage.ToUpper()), bg.Bounds.Center - new Point(0, bg.Bounds.Height / 4), new Point((int)(bg.Bounds.Width / 1.5f), -1), new Vector2(0.5f));
             title.Initialize();
 

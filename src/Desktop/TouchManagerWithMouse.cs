@@ -58,8 +58,8 @@ namespace EMMA.Desktop
             keyboardState = Keyboard.GetState();
             mouseState = Mouse.GetState();
             mousePosition = new Point(mouseState.X, mouseState.Y) - shift;
-            // Holds this frame's wheel delta, not the absolute value; 120 notches gives a 60-pixel
-            // drag.
+            // Holds this frame's wheel delta, not the absolute value; one notch (120) gives a
+            // 60-pixel drag.
             wheelValue = (mouseState.ScrollWheelValue - oldMouseState.ScrollWheelValue);
 
             fakeTouchCollection = new TouchCollection(new TouchLocation[] {
