@@ -165,12 +165,12 @@ namespace EMMA.ConversationScreen
             // loaded state is shown at once, then restored only when there were saved days. A
             // brand-new game therefore starts without the pause.
             this.ToForeground();
-            double npf = this.pauseFor;
+            double pauseAfterStart = this.pauseFor;
             this.pauseFor = 0;
             this.Update(new GameTime());
             if (dates.Count > 0)
             {
-                this.pauseFor = npf;
+                this.pauseFor = pauseAfterStart;
             }
 
             // With a finished story, the ending layout is applied without animation.
@@ -205,9 +205,9 @@ namespace EMMA.ConversationScreen
         override public void Update(GameTime gameTime)
         {
             // Save our important positions and sizes
-            int fvh = this.footer.VisibleHeight;
-            int ystr = this.sender.Top;
-            int ystrbg = this.senderBackground.Top;
+            int footerVisibleHeight = this.footer.VisibleHeight;
+            int senderTop = this.sender.Top;
+            int senderBackgroundTop = this.senderBackground.Top;
 
             // Update the story if it's time
             if(this.pauseFor <= 0)
@@ -245,11 +245,11 @@ namespace EMMA.ConversationScreen
             this.footer.Update(gameTime);
 
             // If footer size as changed, move the sender
-            if (fvh != this.footer.VisibleHeight)
+            if (footerVisibleHeight != this.footer.VisibleHeight)
             {
                 // A positive delta means the footer shrank, so the sender and its background move
                 // down by the same amount.
-                int deltah = fvh - this.footer.VisibleHeight;
+                int deltah = footerVisibleHeight - this.footer.VisibleHeight;
                 this.sender.MoveBy(new Point(0, deltah));
                 this.senderBackground.Location = new Point(
                     this.senderBackground.Location.X,
@@ -260,7 +260,7 @@ namespace EMMA.ConversationScreen
             this.sender.Update(gameTime);
 
             // If the sender changed, move the messages
-            if (ystr != this.sender.Top)
+            if (senderTop != this.sender.Top)
             {
                 // The message viewport fills the space from the header bottom to one margin above
                 // the sender.
@@ -269,9 +269,9 @@ namespace EMMA.ConversationScreen
                 this.senderBackground.Location = new Point(this.senderBackground.Location.X, this.sender.Location.Y - DayOfMessages.MessageMargin.Y);
             }
             // If the scroll to bottom button changed, update it
-            if(ystrbg != this.senderBackground.Top)
+            if(senderBackgroundTop != this.senderBackground.Top)
             {
-                this.scrollToBottom.MoveBy(new Point(0, this.senderBackground.Top - ystrbg));
+                this.scrollToBottom.MoveBy(new Point(0, this.senderBackground.Top - senderBackgroundTop));
                 this.scrollToBottom.Update(gameTime);
             }
 
@@ -344,9 +344,9 @@ namespace EMMA.ConversationScreen
             // sender is sent as a free message.
             if (this.Story.State == StoryState.Waiting && this.footer.IsOpen)
             {
-                int? chid = this.footer.HandleInput(this.Manager.TouchManager);
-                if(chid != null)
-                    this.SetTextInSender(MessageManager.CleanMessageContent(this.Story.GetChoiceText((int)chid)));
+                int? choiceID = this.footer.HandleInput(this.Manager.TouchManager);
+                if(choiceID != null)
+                    this.SetTextInSender(MessageManager.CleanMessageContent(this.Story.GetChoiceText((int)choiceID)));
                 
                 if (this.footer.LastClickedChoiceID != null)
                 {
@@ -417,13 +417,13 @@ namespace EMMA.ConversationScreen
 
             if (Configuration.Time == Configuration.SpeedType.Normal)
             {
-                Notification? nnf = this.Story.GetNextNotification();
+                Notification? nextNotification = this.Story.GetNextNotification();
                 // At normal speed, the next story message is queued only when it is at least 200
                 // ms away. At quick speed, a generic reminder is queued for one day later. A
                 // three-day reminder is always queued.
-                if (lastState == StoryState.Running && nnf != null && nnf.Value.Time >= 200)
+                if (lastState == StoryState.Running && nextNotification != null && nextNotification.Value.Time >= 200)
                 {
-                    this.queueNotification(Utils.NotificationIDs[0], TextMessage.SanitizeText(nnf.Value.Content), Math.Max(nnf.Value.Time, 0));
+                    this.queueNotification(Utils.NotificationIDs[0], TextMessage.SanitizeText(nextNotification.Value.Content), Math.Max(nextNotification.Value.Time, 0));
                 }
             }
             else if (Configuration.Time == Configuration.SpeedType.Quick)
